@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using Scheduler;
 using Scheduler.Classes;
 using HomeSeerAPI;
-using Enum;
 
 namespace HSPI_ISYInsteon
 {
@@ -57,12 +56,12 @@ namespace HSPI_ISYInsteon
 			ISYCommon.thermostat_node thermomod =(ISYCommon.thermostat_node)e.Node;
 			ISYInsteon.host.SetDeviceValueByRef(dev_ref,thermomod.GetValue(e.NodeCapability),true);
 			// Units are refreshed only on the ST capability, after the value has been written.
-			if (e.NodeCapability == (int)ISYCommon.Capability.climate.ST) {
+			if (e.NodeCapability == (int)ISYCommon.thermostat_node.THERMOSTAT_CAP.Temperature) {
 			    ISYInsteon.ThermostatUnits(e.Node);
 			}
 			// The fan setting capability also gets its mode name as the device string, replacing
 			// what the value alone would show.
-			if (e.NodeCapability == (int)ISYCommon.Capability.climate.FAN_SETTING) {
+			if (e.NodeCapability == (int)ISYCommon.thermostat_node.THERMOSTAT_CAP.Fan) {
 			    ISYInsteon.host.SetDeviceString(dev_ref,thermomod.FanModeName,true);
 			} 
 			break;
@@ -204,7 +203,7 @@ namespace HSPI_ISYInsteon
 	internal static void UpdateEventHandler(Object sender, ISYCommon.updateEventArgs e) {
 	    ISYCommon.isy_logger.TraceEnter("Received System Event notification");
 	    // Devices are revalidated only once the connection has at least reached ISY_CONNECTED.
-	    if (HSPI.m_isy_info.CurrentConnectionStatus >= ISYConnectionState.ISY_CONNECTED) {
+	    if (HSPI.m_isy_info.CurrentConnectionStatus >= (int)ISYCommon.isy.CONNECTION_STATUS.CONNECTED_AUTH) {
 		ISYInsteon.ValidateDevices();
 	    }
 	    ISYCommon.isy_logger.TraceLeave();

@@ -1347,11 +1347,11 @@ namespace HSPI_ISYInsteon
                 }
                 status.Add("name", nodes[th].Name);
                 status.Add("primary", tn.Primary ? "true" : "false");
-                status.Add("temp", tn.ToString((int)isy.NODE_ATTR.CLIMATE_TEMP_IN));
-                status.Add("coolsetpoint", tn.ToString((int)isy.NODE_ATTR.CLIMATE_COOL_SP));
-                status.Add("heatsetpoint", tn.ToString((int)isy.NODE_ATTR.CLIMATE_HEAT_SP));
-                status.Add("humidity", tn.ToString((int)isy.NODE_ATTR.CLIMATE_HUMIDITY));
-                status.Add("mode", tn.ToString((int)isy.NODE_ATTR.CLIMATE_MODE));
+                status.Add("temp", tn.ToString((int)thermostat_node.THERMOSTAT_CAP.Temperature));
+                status.Add("coolsetpoint", tn.ToString((int)thermostat_node.THERMOSTAT_CAP.CoolSetpoint));
+                status.Add("heatsetpoint", tn.ToString((int)thermostat_node.THERMOSTAT_CAP.HeatSetpoint));
+                status.Add("humidity", tn.ToString((int)thermostat_node.THERMOSTAT_CAP.Humidity));
+                status.Add("mode", tn.ToString((int)thermostat_node.THERMOSTAT_CAP.Mode));
                 status.Add("fan", tn.FanModeName);
                 status.Add("state", tn.StateName);
                 status.Add("units", scale );
@@ -1380,25 +1380,25 @@ namespace HSPI_ISYInsteon
             if (tstat < nodes.Length && tstat >= 0)
             {
                 thermostat_node tn = (thermostat_node)nodes[tstat];
-                if (tn.Value((int)isy.NODE_ATTR.CLIMATE_MODE) != mode)
+                if (tn.Value((int)thermostat_node.THERMOSTAT_CAP.Mode) != mode)
                 {
                     m_isy_info.Control(nodes[tstat], "CLIMD", mode.ToString());
                     m_isy_info.CommandCompleteEvent.WaitOne(5000, false);
                     Thread.Sleep(500);
                 }
-                if (tn.Value((int)isy.NODE_ATTR.CLIMATE_FAN_MODE) != fan)
+                if (tn.Value((int)thermostat_node.THERMOSTAT_CAP.Fan) != fan)
                 {
                     m_isy_info.Control(nodes[tstat], "CLIFS", fan.ToString());
                     m_isy_info.CommandCompleteEvent.WaitOne(5000, false);
                     Thread.Sleep(500);
                 }
-                if (tn.Value((int)isy.NODE_ATTR.CLIMATE_COOL_SP) != coolsp)
+                if (tn.Value((int)thermostat_node.THERMOSTAT_CAP.CoolSetpoint) != coolsp)
                 {
                     m_isy_info.Control(nodes[tstat], "CLISPC", coolsp.ToString());
                     m_isy_info.CommandCompleteEvent.WaitOne(5000, false);
                     Thread.Sleep(500);
                 }
-                if (tn.Value((int)isy.NODE_ATTR.CLIMATE_HEAT_SP) != heatsp)
+                if (tn.Value((int)thermostat_node.THERMOSTAT_CAP.HeatSetpoint) != heatsp)
                 {
                     m_isy_info.Control(nodes[tstat], "CLISPH", heatsp.ToString());
                     m_isy_info.CommandCompleteEvent.WaitOne(5000, false);

@@ -1,5 +1,3 @@
-using isy;
-using Properties;   // application settings
 using ISYCommon;
 
 namespace HSPI_ISYINSTEON

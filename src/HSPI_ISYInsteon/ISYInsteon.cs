@@ -76,7 +76,7 @@ namespace HSPI_ISYInsteon
             m_isy_info.Initialize(SanatizeInput(uname), SanatizeInput(pword));
             isy_logger.Trace("ISY Initialize finish, status = " + m_isy_info.CurrentConnectionStatus.ToString());
 
-            m_isy_info.ConnectionStatus(ConnStatus.CONNSTATUS_CONNECTED);
+            m_isy_info.ConnectionStatus((int)isy.CONNECTION_STATUS.CONNECTED_AUTH);
             isy_logger.TraceLeave();
         }
 
@@ -557,11 +557,11 @@ namespace HSPI_ISYInsteon
             thermostat_node a_thermo = (thermostat_node)a_node;
 
             // A units value of 1 gives °C, 2 gives °F, and anything else gives a bare degree sign.
-            if (a_thermo.GetValue(ISYCommon.thermostat_node.THERMOSTAT_CAP.Units) == 1)
+            if (a_thermo.GetValue((int)ISYCommon.thermostat_node.THERMOSTAT_CAP.Units) == 1)
             {
                 temp_units = "°" + "C";
             }
-            else if (a_thermo.GetValue(ISYCommon.thermostat_node.THERMOSTAT_CAP.Units) == 2)
+            else if (a_thermo.GetValue((int)ISYCommon.thermostat_node.THERMOSTAT_CAP.Units) == 2)
             {
                 temp_units = "°" + "F";
             }
@@ -1135,7 +1135,7 @@ namespace HSPI_ISYInsteon
             ArrayList alist = new ArrayList();
             isy_logger.TraceEnter();
 
-            foreach (node my_node in m_isy_info.GetNodeList())
+            foreach (node my_node in m_isy_info.GetNodes())
 			{
 				// The column order must match what the config GUI expects: name, parent folder,
 				// folder, location, address, type, enabled, locked.
@@ -1165,7 +1165,7 @@ namespace HSPI_ISYInsteon
 
 			isy_logger.TraceEnter();
 
-			foreach (node my_node in m_isy_info.GetNodeList())
+			foreach (node my_node in m_isy_info.GetNodes())
 			{
 				// Dictionary.Add throws if two nodes share an address, which would abort the whole
 				// listing.
@@ -1185,7 +1185,7 @@ namespace HSPI_ISYInsteon
 		{
 			isy_logger.TraceEnter();
 
-			foreach (node my_node in m_isy_info.GetNodeList())
+			foreach (node my_node in m_isy_info.GetNodes())
 			{
 				if (hidden.ContainsKey(my_node.Address))
 				{
@@ -1205,7 +1205,7 @@ namespace HSPI_ISYInsteon
 
 			isy_logger.TraceEnter();
 
-			foreach (node my_node in m_isy_info.GetNodeList())
+			foreach (node my_node in m_isy_info.GetNodes())
 			{
 				// With clear set, every node is reported unlocked regardless of its real state.
 				if (clear)
@@ -1301,7 +1301,7 @@ namespace HSPI_ISYInsteon
 		{
 			isy_logger.TraceEnter();
 
-			foreach (node my_node in m_isy_info.GetNodeList())
+			foreach (node my_node in m_isy_info.GetNodes())
 			{
 				if (locked.ContainsKey(my_node.Address))
 				{

@@ -55,6 +55,46 @@ namespace ISYCommon
   }
 
   /// <summary>
+  /// An ISY event that may fire triggers: its kind, the address it came from, what happened
+  /// (reason), the value (data) and, for multi-channel devices, the channel (instance).
+  /// </summary>
+  class triggerEventArgs : EventArgs
+  {
+    private ISY_TRIGGERS m_trigger;
+    private string m_address;
+    private string m_reason;
+    private string m_data;
+    private node m_node;
+    private string m_instance;
+
+    internal triggerEventArgs( ISY_TRIGGERS trigger, string address, string reason, string data, node n )
+      : this( trigger, address, reason, data, n, "" )
+    {
+    }
+    internal triggerEventArgs( ISY_TRIGGERS trigger, string address, string reason, string data, node n, string instance )
+    {
+      m_trigger = trigger;
+      m_address = address;
+      m_reason = reason;
+      m_data = data;
+      m_node = n;
+      m_instance = instance;
+    }
+
+    internal ISY_TRIGGERS Trigger { get { return (m_trigger); } }
+    internal string Address { get { return (m_address); } }
+    internal string Reason { get { return (m_reason); } }
+    internal string Data { get { return (m_data); } }
+    internal string Instance { get { return (m_instance); } }
+    internal node Node { get { return (m_node); } }
+
+    public override string ToString()
+    {
+      return m_trigger.ToString() + " " + m_address + " " + m_reason + " = " + m_data + (m_instance != "" ? " [" + m_instance + "]" : "");
+    }
+  }
+
+  /// <summary>
   /// Carries the ISY ready state; true lets the subscription thread start connecting.
   /// </summary>
   class statusEventArgs : EventArgs

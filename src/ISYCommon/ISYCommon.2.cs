@@ -145,6 +145,7 @@ namespace ISYCommon
         DEBUG1 = 5,
         DEBUG2 = 6,
         DEBUG3 = 7,
+        DEBUG = DEBUG1,
         ALL = 8,
         /// <summary>
         /// TEST is 15 and uses all four low bits, so it still stays clear of the module bits.

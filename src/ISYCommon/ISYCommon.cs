@@ -67,12 +67,12 @@ namespace ISYCommon
                         return;
 
                     // raise an event
-                    if (changed && i.OnUpdateEvent != null)
-                        i.OnUpdateEvent(this, uea);
+                    if (changed && i.change_subscribers != null)
+                        i.change_subscribers(this, uea);
 
                     // raise a trigger
-                    if (changed && i.OnTriggerEvent != null)
-                        i.OnTriggerEvent(this, tea);
+                    if (changed && i.trigger_subscribers != null)
+                        i.trigger_subscribers(this, tea);
                 }
             }
 
@@ -171,12 +171,12 @@ namespace ISYCommon
                         return;
 
                     // raise an event
-                    if (i.OnUpdateEvent != null)
-                        i.OnUpdateEvent(this, uea);
+                    if (i.change_subscribers != null)
+                        i.change_subscribers(this, uea);
 
                     // raise a trigger
-                    if (i.OnTriggerEvent != null)
-                        i.OnTriggerEvent(this, tea);
+                    if (i.trigger_subscribers != null)
+                        i.trigger_subscribers(this, tea);
                 }
             }
             
@@ -328,7 +328,7 @@ namespace ISYCommon
                         i.isy_node.Add(theNode);
                     
                         // create an update event
-                        uea = new updateEventArgs(theNode, "Add");
+                        uea = new updateEventArgs(theNode, "add");
 
                         // create a trigger event
                         tea = new triggerEventArgs(ISY_TRIGGERS.ISY_ADD, m_addr, "Add", "", theNode);
@@ -346,12 +346,12 @@ namespace ISYCommon
                         return;
 
                     // raise an event
-                    if (i.OnAddEvent != null)
-                        i.OnAddEvent(this, uea);
+                    if (i.change_subscribers != null)
+                        i.change_subscribers(this, uea);
 
                     // raise a trigger
-                    if (i.OnTriggerEvent != null)
-                        i.OnTriggerEvent(this, tea);
+                    if (i.trigger_subscribers != null)
+                        i.trigger_subscribers(this, tea);
                 }
             }
 
@@ -477,12 +477,12 @@ namespace ISYCommon
                     }
 
                     // raise an event
-                    if (i.OnAddEvent != null)
-                        i.OnAddEvent(this, uea);
+                    if (i.node_subscribers != null)
+                        i.node_subscribers(this, uea);
 
                     // raise a trigger
-                    if (i.OnTriggerEvent != null)
-                        i.OnTriggerEvent(this, tea);
+                    if (i.trigger_subscribers != null)
+                        i.trigger_subscribers(this, tea);
                 }
             }
 
@@ -661,8 +661,8 @@ namespace ISYCommon
                     }
 
                     // raise a trigger
-                    if (i.OnTriggerEvent != null)
-                        i.OnTriggerEvent(this, tea);
+                    if (i.trigger_subscribers != null)
+                        i.trigger_subscribers(this, tea);
                 }
 
                 private string trigger_string(string t)
@@ -1015,8 +1015,8 @@ namespace ISYCommon
                     {
                         isy_logger.WriteEntry(DEBUG1, "Notify subscri}bers of ELK security trigger event.");
                     }
-                    if (i.OnTriggerEvent != null)
-                        i.OnTriggerEvent(this, tea);
+                    if (i.trigger_subscribers != null)
+                        i.trigger_subscribers(this, tea);
                 }
             }
 

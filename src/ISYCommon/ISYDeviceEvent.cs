@@ -1,6 +1,5 @@
 using System.Collections;
 
-using isy;
 
 namespace ISYCommon
 {

@@ -158,8 +158,8 @@ namespace ISYCommon
 
                 m_connection = 4;
                 isy_logger.WriteEntry(DEBUG1, "Initialization finished, ok to subscribe!");
-                if (ae != null)
-                    ae(this);
+                if (ready_subscribers != null)
+                    ready_subscribers(this);
                 return true;
             }
             else
@@ -455,6 +455,17 @@ namespace ISYCommon
             }
         }
 
+        /// <summary>
+        /// Connection stages as kept in m_connection: 0 none, 4 the ISY is connected and its
+        /// configuration loaded, 5 the client has finished its own start-up.
+        /// </summary>
+        internal enum CONNECTION_STATUS
+        {
+            FAILED = 0,
+            CONNECTED_AUTH = 4,
+            CONNECTED_DONE_INIT = 5
+        }
+
         internal int CurrentConnectionStatus
         {
             get { return m_connection; }
@@ -469,14 +480,14 @@ namespace ISYCommon
             m_connection = value;
             if (m_connection < 4)
             {
-                if (z != null)
-                    z(this, new statusEventArgs(false));
+                if (status_subscribers != null)
+                    status_subscribers(this, new statusEventArgs(false));
                 return false;
             }
             else
             {
-                if (z != null)
-                    z(this, new statusEventArgs(true));
+                if (status_subscribers != null)
+                    status_subscribers(this, new statusEventArgs(true));
                 return true;
             }
         }
@@ -855,7 +866,7 @@ namespace ISYCommon
         //
         internal bool Query(ref node the_node)
         {
-            isy.QueryParam q = new isy.QueryParam();
+            QueryParam q = new QueryParam();
             switch (the_node.Category)
             {
                 case node.insteon_type_t.TYPE_UNKNOWN:
@@ -901,7 +912,7 @@ namespace ISYCommon
             int retval = 0;
             bool skip = false;
             double new_action;
-            isy.UDIServiceParam up = new isy.UDIServiceParam();
+            UDIServiceParam up = new UDIServiceParam();
             try
             {
                 // A null command makes the comparison throw; the catch logs it and execution goes
@@ -919,39 +930,39 @@ namespace ISYCommon
 
             if (command.ToUpper() == "DON")
             {
-                up.control = isy.ControlTypes.DON;
+                up.control = ControlTypes.DON;
             }
             else if (command.ToUpper() == "DOF")
             {
-                up.control = isy.ControlTypes.DOF;
+                up.control = ControlTypes.DOF;
             }
             else if (command.ToUpper() == "DFON")
             {
-                up.control = isy.ControlTypes.DFON;
+                up.control = ControlTypes.DFON;
             }
             else if (command.ToUpper() == "DFOF")
             {
-                up.control = isy.ControlTypes.DFOF;
+                up.control = ControlTypes.DFOF;
             }
             else if (command.ToUpper() == "DIM")
             {
-                up.control = isy.ControlTypes.DIM;
+                up.control = ControlTypes.DIM;
             }
             else if (command.ToUpper() == "BRT")
             {
-                up.control = isy.ControlTypes.BRT;
+                up.control = ControlTypes.BRT;
             }
             else if (command.ToUpper() == "SMAN")
             {
-                up.control = isy.ControlTypes.SMAN;
+                up.control = ControlTypes.SMAN;
             }
             else if (command.ToUpper() == "BMAN")
             {
-                up.control = isy.ControlTypes.BMAN;
+                up.control = ControlTypes.BMAN;
             }
             else if (command.ToUpper() == "SECMD")
             {
-                up.control = isy.ControlTypes.SECMD;
+                up.control = ControlTypes.SECMD;
             }
             else if (command.ToUpper() == "CLIFS")
             {
@@ -1042,13 +1053,13 @@ namespace ISYCommon
             }
             else if (command.ToUpper() == "BEEP")
             {
-                up.control = isy.ControlTypes.BEEP;
+                up.control = ControlTypes.BEEP;
                 skip = true;
             }
             else if (command.ToUpper() == "QUERY")
             {
                 // Query and variable commands are queued directly and bypass the skip logic below.
-                isy.QueryParam qp = new isy.QueryParam();
+                QueryParam qp = new QueryParam();
                 qp.node = the_node.Address;
                 qp.flag = (sbyte)(the_node.Flag & 13);
                 c_queue.Add(this, new isyCmdArgs(the_node.Address, the_node.FullName, qp));
@@ -1056,7 +1067,7 @@ namespace ISYCommon
             }
             else if (command.ToUpper() == "SETVARIABLE")
             {
-                isy.VariableParam vp = new isy.VariableParam();
+                VariableParam vp = new VariableParam();
                 vp.value = action;
                 c_queue.Add(this, new isyCmdArgs(the_node.Address, the_node.FullName, vp));
                 return true;

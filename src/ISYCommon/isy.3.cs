@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
 using System.Xml;
-using ISYCommon.isyproxy;
 
 namespace ISYCommon
 {
@@ -95,9 +94,9 @@ namespace ISYCommon
                     // the list lock without deadlocking on this thread.
                     nodelist_in_use.ReleaseMutex();
 
-                    if (aa != null)
+                    if (node_subscribers != null)
                     {
-                        aa(this, new updateEventArgs(n));
+                        node_subscribers(this, new updateEventArgs(n));
                     }
                     return;
                 }
@@ -359,9 +358,9 @@ namespace ISYCommon
                             isy_logger.WriteEntry(DEBUG1, "Added Node " + the_new_guy.Name + " [" + the_new_guy.Address + "]");
 
                             // call the update event, if any...
-                            if (aa != null)
+                            if (node_subscribers != null)
                             {
-                                aa(this, new updateEventArgs(the_new_guy));
+                                node_subscribers(this, new updateEventArgs(the_new_guy));
                             }
                         }
                         catch (Exception e)
@@ -463,9 +462,9 @@ namespace ISYCommon
                             isy_logger.WriteEntry(DEBUG1, "Added Group " + the_new_guy.Name + " [" + the_new_guy.Address + "] " + the_new_guy.Flag);
 
                             // call the update event, if any...
-                            if (aa != null)
+                            if (node_subscribers != null)
                             {
-                                aa(this, new updateEventArgs(the_new_guy));
+                                node_subscribers(this, new updateEventArgs(the_new_guy));
                             }
                         }
                         else

@@ -20,27 +20,27 @@ namespace ISYCommon
                     if (valid == false) return; // Safety first
 
                     // energy meters -- write the trigger(s) to the Queue to be processed
-                    if (i.aa != null) i.aa(this, new updateEventArgs(theNode, capability));
+                    if (i.node_subscribers != null) i.node_subscribers(this, new updateEventArgs(theNode, capability));
 
                     // Each trigger sends tea[0] first. Channel data sends five entries, which
                     // needs tea to hold at least five elements whenever ch_num is greater than 0.
-                    if (i.ac != null)
+                    if (i.trigger_subscribers != null)
                     {
                         if (trigger == "channel data" && ch_num > 0)
                         {
-                            i.ac(this, tea[0]);
-                            i.ac(this, tea[1]);
-                            i.ac(this, tea[2]);
-                            i.ac(this, tea[3]);
-                            i.ac(this, tea[4]);
+                            i.trigger_subscribers(this, tea[0]);
+                            i.trigger_subscribers(this, tea[1]);
+                            i.trigger_subscribers(this, tea[2]);
+                            i.trigger_subscribers(this, tea[3]);
+                            i.trigger_subscribers(this, tea[4]);
                         }
                         else if (trigger == "Status" || trigger == "Current Power" || trigger == "Total Power")
                         {
-                            i.ac(this, tea[0]);
+                            i.trigger_subscribers(this, tea[0]);
                         }
                         else
                         {
-                            i.ac(this, tea[0]);
+                            i.trigger_subscribers(this, tea[0]);
                         }
                     }
                     // ========================================================
@@ -129,12 +129,12 @@ namespace ISYCommon
                     if (valid == false) return; // Safety first
                     // The update is sent with capability 0 rather than the weather capability, so
                     // subscribers see a refresh of the node as a whole.
-                    if (i.aa != null && capability > 0) i.aa(this, new updateEventArgs(theNode, 0));
+                    if (i.node_subscribers != null && capability > 0) i.node_subscribers(this, new updateEventArgs(theNode, 0));
 
                     // filter debug entries for reporting only about the device events requested
                     if (!i.IsFiltered(type)) isy_logger.WriteEntry(isy.isyEvent.DEBUG1, "Notify subscribers of weather trigger event.");
                     // Raise the trigger event.
-                    if (i.ac != null && capability > 0) i.ac(this, tea);
+                    if (i.trigger_subscribers != null && capability > 0) i.trigger_subscribers(this, tea);
                 }
             } /* End of ClimateEvent event */
 
@@ -388,11 +388,11 @@ namespace ISYCommon
                     // The node update fires only when a run or evaluation flag is set. A change
                     // that affects only enabled/disabled still raises the "program state" trigger
                     // below, but it sends no node update.
-                    if (i.aa != null)
+                    if (i.node_subscribers != null)
                         if (to_true || to_false || start || stop)
-                            i.aa(this, new updateEventArgs(theNode,0));
+                            i.node_subscribers(this, new updateEventArgs(theNode,0));
                     // Send the trigger notification.
-                    if (i.ac != null)
+                    if (i.trigger_subscribers != null)
                     {
                         if (!i.IsFiltered(type)) isy_logger.WriteEntry(isy.isyEvent.DEBUG1, "Notify subscribers of program trigger events.");
                         // Subscribers receive the triggers in a fixed order: started, finished,
@@ -400,21 +400,21 @@ namespace ISYCommon
                         if (start)
                         {
                             /* Send the trigger notification */
-                            i.ac(this, tea[0]);
+                            i.trigger_subscribers(this, tea[0]);
                         }
                         if (stop)
                         {
                             /* Send the trigger notification */
-                            i.ac(this, tea[1]);
+                            i.trigger_subscribers(this, tea[1]);
                         }
                         if (to_false || to_true)
                         {
                             /* Send the trigger notification */
-                            i.ac(this, tea[2]);
+                            i.trigger_subscribers(this, tea[2]);
                         }
                         if (state_changed)
                         {
-                            i.ac(this, tea[3]);
+                            i.trigger_subscribers(this, tea[3]);
                         }
                     }
                 } // RaiseTriggers
@@ -463,16 +463,16 @@ namespace ISYCommon
                 public void RaiseTriggers()
                 {
                     if (valid == false) return; // Safety first
-                    if (this.i.ad != null)
+                    if (this.i.update_subscribers != null)
                     {
                         if (!this.i.IsFiltered(type)) isy_logger.WriteEntry(isy.isyEvent.DEBUG1, "Notify subscribers of update events - Key change.");
                         // The update carries an empty node and the "key_update" tag, so
                         // subscribers reload program data instead of refreshing a single device.
-                        i.ad(this, new updateEventArgs(new node(), "key_update"));                  // raise an update
+                        i.update_subscribers(this, new updateEventArgs(new node(), "key_update"));                  // raise an update
                     }
                     this.i.D2DNotify();                         // notify ISY
                     // Send the trigger notification  
-                    if (i.ac != null) i.ac(this, tea);
+                    if (i.trigger_subscribers != null) i.trigger_subscribers(this, tea);
                 }
             } // End of ProgramKeyEvent event
 
@@ -632,7 +632,7 @@ namespace ISYCommon
                 public void RaiseTriggers()
                 {
                     if (valid == false) return; // Safety first
-                    if (i.ac != null) i.ac(this, tea);
+                    if (i.trigger_subscribers != null) i.trigger_subscribers(this, tea);
                 }
 
             } // End of update rate
@@ -685,7 +685,7 @@ namespace ISYCommon
                 public void RaiseTriggers()
                 {
                     if (valid == false) return; // Safety first
-                    if (i.ac != null) i.ac(this, tea);
+                    if (i.trigger_subscribers != null) i.trigger_subscribers(this, tea);
                 }
 
             } // End of update on level
@@ -855,12 +855,12 @@ namespace ISYCommon
                 public void RaiseTriggers()
                 {
                     if (valid == false) return; // Safety first
-                    if (i.aa != null) i.aa(this, uea);
-                    if (i.ac != null)
+                    if (i.node_subscribers != null) i.node_subscribers(this, uea);
+                    if (i.trigger_subscribers != null)
                     {
-                        i.ac(this, tea);
-                        if (type == EventTypes.UPDATE_CLIMD) i.ac(this, tea2);
-                        i.ac(this, tea3);
+                        i.trigger_subscribers(this, tea);
+                        if (type == EventTypes.UPDATE_CLIMD) i.trigger_subscribers(this, tea2);
+                        i.trigger_subscribers(this, tea3);
                     }
                 } // RaiseTriggers
 
@@ -923,7 +923,7 @@ namespace ISYCommon
                 {
                     if (valid == false) return; // Safety first
                     if (!this.i.IsFiltered(type)) isy_logger.WriteEntry(isy.isyEvent.DEBUG1, "Notify subscribers of device error event.");
-                    if (i.ac != null) i.ac(this, tea);
+                    if (i.trigger_subscribers != null) i.trigger_subscribers(this, tea);
                 } // RaiseTriggers
 
             }  // End of node error event
@@ -979,7 +979,7 @@ namespace ISYCommon
                 {
                     if (valid == false) return; // Safety first
                     if (!this.i.IsFiltered(type)) isy_logger.WriteEntry(isy.isyEvent.DEBUG1, "Notify subscribers of X10 trigger event.");
-                    if (i.ac != null) i.ac(this, tea);
+                    if (i.trigger_subscribers != null) i.trigger_subscribers(this, tea);
                 } // RaiseTriggers
             } // End of X10 event
 
@@ -1140,11 +1140,11 @@ namespace ISYCommon
                     if (valid == false) return; // Safety first
                     // The update's capability tells subscribers which kind arrived: 0 for status,
                     // 1 for price.
-                    if (i.aa != null) i.aa(this, new updateEventArgs(theNode, capability));
+                    if (i.node_subscribers != null) i.node_subscribers(this, new updateEventArgs(theNode, capability));
 
                     if (!this.i.IsFiltered(type)) isy_logger.WriteEntry(isy.isyEvent.DEBUG1, "Notify subscribers of Flex Alert trigger event.");
 
-                    if(i.ac != null)i.ac(this, tea);
+                    if(i.trigger_subscribers != null)i.trigger_subscribers(this, tea);
                 } // RaiseTriggers
             } // End of Flex event
 
@@ -1226,7 +1226,7 @@ namespace ISYCommon
                 {
                     if (valid == false) return; // Safety first
                     if (!this.i.IsFiltered(type)) isy_logger.WriteEntry(isy.isyEvent.DEBUG1, "Notify subscribers of IR trigger event.");
-                    if (i.ac != null) i.ac(this, tea);
+                    if (i.trigger_subscribers != null) i.trigger_subscribers(this, tea);
                 } // RaiseTriggers
             } // End of IR event
 

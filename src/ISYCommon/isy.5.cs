@@ -337,16 +337,16 @@ namespace ISYCommon
                     {
                     }
                     // new trigger for ISY NTP time update
-                    else if (i.ac != null)
+                    else if (i.trigger_subscribers != null)
                     {
                         // The time trigger fires before the log line, and the ahead/behind trigger
                         // after it. Both were built in UpdateNode, so that must run first.
-                        i.ac.Invoke(this, tea);
+                        i.trigger_subscribers.Invoke(this, tea);
                         if (!i.IsFiltered(type))
                         {
                             isy_logger.WriteEntry(isyEvent.NOTICE, "Time difference between ISY and computer is " + (diff / System.TimeSpan.TicksPerSecond).ToString() + " seconds.");
                         }
-                        i.ac.Invoke(this, tea_d);
+                        i.trigger_subscribers.Invoke(this, tea_d);
                     }
                 }
 
@@ -485,14 +485,14 @@ namespace ISYCommon
                     {
                         // The device-update callback fires before the automation trigger, so
                         // handlers of the trigger see the new status.
-                        if (i.aa != null)
+                        if (i.node_subscribers != null)
                         {
-                            i.aa.Invoke(this, new updateEventArgs(theNode, capability));
+                            i.node_subscribers.Invoke(this, new updateEventArgs(theNode, capability));
                         }
 
-                        if (i.ac != null)
+                        if (i.trigger_subscribers != null)
                         {
-                            i.ac.Invoke(this, tea);
+                            i.trigger_subscribers.Invoke(this, tea);
                         }
 
                     }
@@ -580,9 +580,9 @@ namespace ISYCommon
                             isy_logger.WriteEntry("----> Watchdog timeout.");                                                   
                         }
 
-                        if (i.ac != null)
+                        if (i.trigger_subscribers != null)
                         {
-                            i.ac.Invoke(this, tea);
+                            i.trigger_subscribers.Invoke(this, tea);
                         }
 
 
@@ -1197,9 +1197,9 @@ namespace ISYCommon
                     if (!valid)
                     {
                     }
-                    else if (i.ac != null)
+                    else if (i.trigger_subscribers != null)
                     {
-                        i.ac.Invoke(this, tea);
+                        i.trigger_subscribers.Invoke(this, tea);
                     }
                 }
                 #endregion

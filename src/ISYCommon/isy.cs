@@ -8,8 +8,6 @@ using System.Collections;
 
 namespace ISYCommon
 {
-    internal delegate void StatusUpdate(SystemStatus var);    // Declare the status update delegate used to initialize the object.
-    internal delegate void CommunicationError(int error_code);  // Declare the communication error delegate used to initialize the object.
     //==========================================================================
     // The ISY class provides the general services for communicating with the ISY.  
 
@@ -86,11 +84,11 @@ namespace ISYCommon
         private int prgm_querys = 0;    //Count of the number of program status requests that have been made.
         private int prgm_query_fails = 0;   //Count of the number of program status requests that have failed.
         /// <summary>
-        /// Indexed by device type; 41 entries, one per category slot.
+        /// Indexed by event type, one entry per EventTypes value.
         /// </summary>
-        internal int[] m_passed = new int[41];   //Count of the number of successful device status reports made for each device type.
-        internal int[] m_failed = new int[41];   //Count of the number of failed device status reports made for each device type.
-        internal bool[] m_filtered = new bool[41];   //Filter value for each device type.
+        internal int[] m_passed = new int[(int)EventTypes.LAST + 1];   //Count of the number of successful status reports made for each event type.
+        internal int[] m_failed = new int[(int)EventTypes.LAST + 1];   //Count of the number of failed status reports made for each event type.
+        internal bool[] m_filtered = new bool[(int)EventTypes.LAST + 1];   //Filter value for each event type.
 
         bool m_flex_module = false;    //Flag indicating if flex module is installed. (v3.0.6+)
         bool m_weather_module = false; //Flag indicating if weather module is installed. (v3.0.6+)
@@ -111,7 +109,7 @@ namespace ISYCommon
 
         //--- helper functions ---------------------------------------
 
-        private bool CheckDeviceStatus(string address, AccessoryMgr.ControlTypes command, string status)
+        private bool CheckDeviceStatus(string address, ControlTypes command, string status)
         {
             node n;
             bool bRet = false;
@@ -125,10 +123,10 @@ namespace ISYCommon
                     case node.insteon_type_t.TYPE_CLIMATE:
                         switch (command)
                         {
-                            case AccessoryMgr.ControlTypes.CLIMD: if (n.Value(4).ToString() == status) bRet = true; else isy_logger.WriteEntry(DEBUG1, "Comparing mode: " + status + " with " + n.Value(4).ToString()); break;
-                            case AccessoryMgr.ControlTypes.CLIFS: if (n.Value(6).ToString() == status) bRet = true; else isy_logger.WriteEntry(DEBUG1, "Comparing fan mode: " + status + " with " + n.Value(6).ToString()); break;
-                            case AccessoryMgr.ControlTypes.CLISPH: if (n.Value(2).ToString() == status) bRet = true; else isy_logger.WriteEntry(DEBUG1, "Comparing heatsp: " + status + " with " + n.Value(2).ToString()); break;
-                            case AccessoryMgr.ControlTypes.CLISPC: if (n.Value(3).ToString() == status) bRet = true; else isy_logger.WriteEntry(DEBUG1, "Comparing coolsp: " + status + " with " + n.Value(3).ToString()); break;
+                            case ControlTypes.CLIMD: if (n.Value(4).ToString() == status) bRet = true; else isy_logger.WriteEntry(DEBUG1, "Comparing mode: " + status + " with " + n.Value(4).ToString()); break;
+                            case ControlTypes.CLIFS: if (n.Value(6).ToString() == status) bRet = true; else isy_logger.WriteEntry(DEBUG1, "Comparing fan mode: " + status + " with " + n.Value(6).ToString()); break;
+                            case ControlTypes.CLISPH: if (n.Value(2).ToString() == status) bRet = true; else isy_logger.WriteEntry(DEBUG1, "Comparing heatsp: " + status + " with " + n.Value(2).ToString()); break;
+                            case ControlTypes.CLISPC: if (n.Value(3).ToString() == status) bRet = true; else isy_logger.WriteEntry(DEBUG1, "Comparing coolsp: " + status + " with " + n.Value(3).ToString()); break;
                         }
                         break;
                     // These two categories always report a mismatch; their status is never

@@ -247,8 +247,8 @@ namespace ISYCommon
 
                 // The add event is raised only after the node is in the list and the mutex is
                 // released, so handlers can look it up.
-                if( aa != null )
-                    aa(this, new updateEventArgs(new_node));
+                if( node_subscribers != null )
+                    node_subscribers(this, new updateEventArgs(new_node));
             }
         }
 
@@ -1142,7 +1142,7 @@ namespace ISYCommon
                         // Rename and delete events are raised only for enabled program nodes.
                         // Disabled nodes are still updated or removed silently.
                         if( n.Enabled ) //the enabled flag needs to be considered in all update events.
-                            ad(this, new updateEventArgs( n, "rename_program" ));
+                            update_subscribers(this, new updateEventArgs( n, "rename_program" ));
 
                     }
                     //This node got deleted / removed.
@@ -1150,7 +1150,7 @@ namespace ISYCommon
                     {
                         isy_logger.WriteEntry( NOTICE, "Program " + n.Address + " has been deleted from ISY." );
                         if( n.Enabled ) //the enabled flag needs to be considered in all update events.
-                            ad(this, new updateEventArgs( n, "delete_program" ));
+                            update_subscribers(this, new updateEventArgs( n, "delete_program" ));
 
                         isy_node.RemoveAt( i );
                     }
@@ -1185,7 +1185,7 @@ namespace ISYCommon
 
                     // Unlike the rename and delete events, add_program is raised whether or not
                     // the new node is enabled.
-                    ad(this, new updateEventArgs( n, "add_program" ));
+                    update_subscribers(this, new updateEventArgs( n, "add_program" ));
 
                 }
             }
@@ -1204,8 +1204,8 @@ namespace ISYCommon
             {
                 n = nodes[i];
                 isy_logger.WriteEntry( NOTICE, "Updating " + n.Name + " to " + n.ToString() );
-                if( aa != null )
-                    aa(this,new updateEventArgs(n));
+                if( node_subscribers != null )
+                    node_subscribers(this,new updateEventArgs(n));
             }
 
         }

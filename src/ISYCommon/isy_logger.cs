@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 
 namespace ISYCommon
@@ -45,6 +47,12 @@ namespace ISYCommon
 		{
 			DateTime _TimeStamp;
 			string _Message;
+			uint _Level;
+
+			internal uint Level {
+				get { return _Level; }
+				set { _Level = value; }
+			}
 
 			internal DateTime TimeStamp {
 				get { return _TimeStamp; }
@@ -62,6 +70,8 @@ namespace ISYCommon
 		private static bool m_add_timestamps = false;
 		private static bool m_pause = false;
 		private static int m_index = 0;
+		private static bool m_trace_started = false;
+		private static Dictionary<string, traceinfo> m_functions = new Dictionary<string, traceinfo>();
 
 		private static Delegate m_listeners = null;
 		private static Delegate m_clients = null;
@@ -73,10 +83,41 @@ namespace ISYCommon
 			set { m_enabled = value; }
 		}
 
-		public static int Level
+		public static LOG_LEVELS Level
 		{
-			get { return m_level; }
-			set { m_level = value; }
+			get { return (LOG_LEVELS)m_level; }
+			set { m_level = (int)value; }
+		}
+
+		/// <summary>
+		/// Trace lines are written for the enabled functions of FunctionList.
+		/// </summary>
+		public static bool TraceEnabled { get; set; }
+
+		/// <summary>
+		/// Time and count the calls of the functions of FunctionList.
+		/// </summary>
+		public static bool Profiling { get; set; }
+
+		/// <summary>
+		/// Timestamps carry milliseconds.
+		/// </summary>
+		public static bool HiResolutionLogging { get; set; }
+
+		/// <summary>
+		/// The traceable functions, by name.
+		/// </summary>
+		public static Dictionary<string, traceinfo> FunctionList
+		{
+			get { return m_functions; }
+		}
+
+		/// <summary>
+		/// Index of the newest buffered entry; -1 when the buffer is empty.
+		/// </summary>
+		public static int EventLogCount
+		{
+			get { return Events.Count - 1; }
 		}
 
 		public static bool UseTimeStamps
@@ -150,7 +191,7 @@ namespace ISYCommon
 					// Add the timestamp
 					if (m_add_timestamps)
 					{
-						m = DateTime.Now.ToString() + "\t " ;
+						m = (HiResolutionLogging ? DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") : DateTime.Now.ToString()) + "\t " ;
 					}
 
 					// Add the Source Tag
@@ -180,6 +221,7 @@ namespace ISYCommon
 						// logEntry entries require a timestamp.
 						logEntry newEvent = new logEntry();
 						newEvent.TimeStamp = DateTime.Now;
+						newEvent.Level = level;
          
 						// Add the Source Tag
 						m = "";
@@ -210,6 +252,93 @@ namespace ISYCommon
 			}
 		}
 
+
+		public static void Error (string msg) { WriteEntry(IL_ERROR, msg); }
+		public static void Warning (string msg) { WriteEntry(IL_WARNING, msg); }
+		public static void Status (string msg) { WriteEntry(IL_STATUS, msg); }
+		public static void Notice (string msg) { WriteEntry(IL_NOTICE, msg); }
+		public static void Debug (string msg) { WriteEntry(IL_DEBUG1, msg); }
+
+		/// <summary>
+		/// Makes list the set of traceable functions; count is the number of entries in it.
+		/// </summary>
+		public static void CreateFunctionList (Dictionary<string, traceinfo> list, int count)
+		{
+			m_functions = list;
+		}
+
+		/// <summary>
+		/// Starts (true) or stops tracing and profiling; a start clears the profile counters.
+		/// </summary>
+		public static void TraceStart (bool start)
+		{
+			m_trace_started = start;
+			if (start)
+			{
+				foreach (traceinfo t in m_functions.Values)
+				{
+					t.Count = 0;
+					t.TimeInFunction = TimeSpan.Zero;
+				}
+			}
+		}
+
+		public static void Trace (string msg) { Trace(Caller(), msg); }
+
+		public static void Trace (string function, string msg)
+		{
+			traceinfo t;
+			if (m_trace_started && TraceEnabled && m_functions.TryGetValue(function, out t) && t.Enabled)
+				WriteEntry(IL_INFO, "TRACE " + function + ": " + msg);
+		}
+
+		public static void TraceEnter () { TraceEnter(Caller(), ""); }
+		public static void TraceEnter (string msg) { TraceEnter(Caller(), msg); }
+		public static void TraceLeave () { TraceLeave(Caller(), ""); }
+		public static void TraceLeave (string msg) { TraceLeave(Caller(), msg); }
+
+		private static void TraceEnter (string function, string msg)
+		{
+			traceinfo t;
+			if (m_trace_started && Profiling && m_functions.TryGetValue(function, out t))
+				t.EnterTime = DateTime.Now;
+			Trace(function, "enter " + msg);
+		}
+
+		private static void TraceLeave (string function, string msg)
+		{
+			traceinfo t;
+			if (m_trace_started && Profiling && m_functions.TryGetValue(function, out t))
+				t.UpdateTime();
+			Trace(function, "leave " + msg);
+		}
+
+		private static string Caller ()
+		{
+			return new StackFrame(2).GetMethod().Name;
+		}
+
+		/// <summary>
+		/// One buffered entry: date/time, message and level.
+		/// </summary>
+		public static string[] GetEvent (int index)
+		{
+			lock (logger_lock)
+			{
+				logEntry e = (logEntry)Events[index];
+				return new string[] { e.TimeStamp.ToString(), e.Message, ((LOG_LEVELS)e.Level).ToString() };
+			}
+		}
+
+		/// <summary>
+		/// Stops every output: listeners, clients and the buffer.
+		/// </summary>
+		public static void ClearOutputs ()
+		{
+			m_listeners = null;
+			m_clients = null;
+			m_enabled = false;
+		}
 
 		public static void Clear()
 		{
