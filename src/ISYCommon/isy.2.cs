@@ -241,6 +241,23 @@ namespace ISYCommon
                 return false;
         }
 
+        /// <summary>
+        /// The nodes a command can be sent to: devices, scenes, programs, network resources and
+        /// variables.
+        /// </summary>
+        internal node[] GetControllable()
+        {
+            return GetNodes(new node.insteon_type_t[] {
+                node.insteon_type_t.TYPE_DIMMER, node.insteon_type_t.TYPE_KEYPAD, node.insteon_type_t.TYPE_RELAY,
+                node.insteon_type_t.TYPE_KEYPAD_RELAY, node.insteon_type_t.TYPE_OUTLET_RELAY, node.insteon_type_t.TYPE_SCENE,
+                node.insteon_type_t.TYPE_FAN_SWITCH, node.insteon_type_t.TYPE_IMETER_SOLO, node.insteon_type_t.TYPE_SENSOR,
+                node.insteon_type_t.TYPE_DRAPES, node.insteon_type_t.TYPE_ACCESS_CONTROL, node.insteon_type_t.TYPE_ENERGY_MGMT,
+                node.insteon_type_t.TYPE_IO, node.insteon_type_t.TYPE_EZIO8T, node.insteon_type_t.TYPE_EZIO2X4,
+                node.insteon_type_t.TYPE_EZIO8SA, node.insteon_type_t.TYPE_IRRIGATION, node.insteon_type_t.TYPE_X10,
+                node.insteon_type_t.TYPE_A10, node.insteon_type_t.TYPE_PROGRAM, node.insteon_type_t.TYPE_NETWORK,
+                node.insteon_type_t.TYPE_INTEGER_VARIABLE, node.insteon_type_t.TYPE_STATE_VARIABLE, node.insteon_type_t.TYPE_CLIMATE }, true);
+        }
+
         internal void ReSync()
         {
             Dictionary<string, node_info> ds = new Dictionary<string, node_info>();
@@ -906,6 +923,11 @@ namespace ISYCommon
         // Internal method is used to send a control command to the ISY.
         // The node information and control command are packaged into a worker item
         // IsyCmdArgs and sent to ISY_Control() to be forwarded to the ISY.
+
+        internal bool Control(node the_node, string command, string action)
+        {
+            return Control(ref the_node, ref command, ref action);
+        }
 
         internal bool Control(ref node the_node, ref string command, ref string action)
         {
