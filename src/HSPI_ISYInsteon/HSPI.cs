@@ -1872,45 +1872,45 @@ namespace HSPI_ISYInsteon
 
             switch (trigger_num)
             {
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_GENERAL_DEVICE:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_DEVICE:
                     isy_logger.Trace("Leave, trigger #" + trigger_num.ToString());
                     return "An ISY Device Event Happens";
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_WEATHER:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_WEATHER:
                     isy_logger.Trace("Leave, trigger #" + trigger_num.ToString());
                     return "An ISY Weather Event Happens";
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_VARIABLE:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_VARIABLE:
                     isy_logger.Trace("Leave, trigger #" + trigger_num.ToString());
                     return "An ISY Variable Event Happens";
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_THERMOSTAT:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_THERMOSTAT:
                     isy_logger.Trace("Leave, Thermostat trigger #" + trigger_num.ToString());
                     return "An ISY Thermostat Event Happens";
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_THERMOSTAT_MODE:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_THERMOSTAT_MODE:
                     isy_logger.Trace("Leave, Thermostat mode trigger #" + trigger_num.ToString());
                     return "An ISY Thermostat Mode Event Happens";
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_THERMOSTAT_CALL:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_THERMOSTAT_CALL:
                     isy_logger.Trace("Leave, Thermostat call trigger #" + trigger_num.ToString());
                     return "An ISY Thermostat Call Event Happens";
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_PROGRAM:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_PROGRAM:
                     return "An ISY Program Event Happens";
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_ENERGY:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_ENERGY:
                     return "An ISY Energy Event Happens";
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_X10:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_X10:
                     return "An ISY X10 Event Happens";
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_IR_MESSAGE:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_IR:
                     return "An ISY IR Message Happens";
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_ELK_ALARM:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_ELK:
                     return "An ISY ELK Event Happens";
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_FLEX_POWER:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_FLEX:
                     return "An ISY Flex your power event is";
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_TIME:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_NTP:
                     return "An ISY Time Event Happens";
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_COMMUNICATIONS:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_COMM_ERROR:
                     return "An ISY Communication Error Event Happens";
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_FAN:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_FAN:
                     return "An ISY Fan Event Happens";
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_ALARM:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_ALARM:
                     return "An ISY Alarm Event Happens";
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_POWERMONITOR:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_ENERGY_USE:
                     return "An ISY Power Monitor Event Happens";
 
                 case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_BACKUP:
@@ -1936,7 +1936,7 @@ namespace HSPI_ISYInsteon
 
             switch (trigger_num)
             {
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_ENERGY:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_ENERGY:
                     return 0;
             }
             isy_logger.TraceLeave();
@@ -1951,21 +1951,21 @@ namespace HSPI_ISYInsteon
             switch (trigger_num)
             {
                 case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_BACKUP:
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_PROGRAM:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_PROGRAM:
                 case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_GROUP:
                 case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_DEVICELINK:
                 case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_FENCE:
                 case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_PROPERTY:
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_WEATHER:
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_VARIABLE:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_WEATHER:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_VARIABLE:
                 case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_DOWNLOAD:
                 case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_RESTART:
                     break;
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_X10:
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_IR_MESSAGE:
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_COMMUNICATIONS:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_X10:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_IR:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_COMM_ERROR:
                     break;
-                case (int)ISYCommon.ISY_TRIGGERS.TRIGGER_ENERGY:
+                case (int)ISYCommon.ISY_TRIGGERS.ISY_ENERGY:
                     switch (sub_trigger_num)
                     {
                         case 1:

@@ -7,6 +7,7 @@ namespace ISYCommon
     private node m_node;
     private string m_reason;
     private int m_capability;
+    private string m_address;
 
     /// <summary>
     /// Without a reason the update is treated as "status" with capability 0.
@@ -35,6 +36,13 @@ namespace ISYCommon
       m_reason = "status";
       m_capability = cap;
     }
+    /// <summary>
+    /// A "replace": the device at address takes the place of n.
+    /// </summary>
+    internal updateEventArgs( node n, string what, string address ) : this( n, what )
+    {
+      m_address = address;
+    }
 
     internal string NodeName { get { return (m_node.Name); } }
     /// <summary>
@@ -50,6 +58,7 @@ namespace ISYCommon
     }
     internal string NodeAddress { get { return (m_node.Address); } }
     internal int NodeCapability { get { return (m_capability); } }
+    internal string Address { get { return (m_address); } }
     internal string Reason { get { return (m_reason); } }
     internal node Node { get { return (m_node); } }
   }

@@ -91,8 +91,12 @@ namespace ISYCommon
         REFRIGERATOR = (1 << 15)
     }
 
+    /// <summary>
+    /// HomeSeer numbers a plug-in's triggers from 1, so the first value is no trigger.
+    /// </summary>
     internal enum ISY_TRIGGERS
     {
+        TRIGGER_NONE,
         ISY_THERMOSTAT,
         ISY_THERMOSTAT_MODE,
         ISY_THERMOSTAT_CALL,
@@ -117,7 +121,31 @@ namespace ISYCommon
         ISY_INTERNET,
         ISY_FAN,
         ISY_ALARM,
-        ISY_UNKNOWN
+        ISY_UNKNOWN,
+        TRIGGER_BACKUP,
+        TRIGGER_GROUP,
+        TRIGGER_DEVICELINK,
+        TRIGGER_FENCE,
+        TRIGGER_PROPERTY,
+        TRIGGER_DOWNLOAD,
+        TRIGGER_RESTART
+    }
+
+    /// <summary>
+    /// What a plain device can do, one bit each; a plain device's update is passed on when
+    /// node.Capabilities has one of these bits.
+    /// </summary>
+    internal static class Capability
+    {
+        [Flags]
+        internal enum offset
+        {
+            Dimmable = 1 << 0,
+            Switch = 1 << 1,
+            Responder = 1 << 2,
+            Custom = 1 << 3,
+            Cover = 1 << 4
+        }
     }
 
     internal interface IisyEvents

@@ -314,11 +314,11 @@ namespace ISYCommon
 
                     try
                     {
-                        theNode = new node(i.m_name_parse_delim);
+                        theNode = node.NewNode(i.m_name_parse_delim, 0, m_type, m_addr);
                         theNode.Name = m_name;
                         theNode.Address = m_addr;
                         theNode.ElkID = m_elk;
-                        theNode.Type = "";
+                        theNode.Type = m_type;
                         theNode.Flag = Int32.Parse(m_flag);
                         theNode.Group = m_group;
                         theNode.SetType();

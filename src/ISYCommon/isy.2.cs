@@ -324,7 +324,7 @@ namespace ISYCommon
                 {
                     nodelist_in_use.WaitOne();
                     isy_logger.WriteEntry(NOTICE, "ISY Sync adding new device: " + ni.name);
-                    node n = new node(m_name_parse_delim);
+                    node n = node.NewNode(m_name_parse_delim, 0, ni.type, ni.address);
                     n.Address = ni.address;
                     n.Flag = ni.flag;
                     n.Name = ni.name;
@@ -923,6 +923,44 @@ namespace ISYCommon
         // Internal method is used to send a control command to the ISY.
         // The node information and control command are packaged into a worker item
         // IsyCmdArgs and sent to ISY_Control() to be forwarded to the ISY.
+
+        /// <summary>
+        /// Scene tracking: a scene is on (255) while every member stands at its on-level, else
+        /// off (0). After a member's change the scenes holding it are brought in step.
+        /// </summary>
+        internal void CheckForSceneActivated(string address)
+        {
+            foreach (node scene in GetNodes(node.insteon_type_t.TYPE_SCENE, false))
+            {
+                if (scene.MemberLevel(address) >= 0)
+                    UpdateSceneStatus(scene);
+            }
+        }
+
+        /// <summary>
+        /// Brings every scene in step once the subscription is up.
+        /// </summary>
+        internal void SceneInit(object sender, EventArgs e)
+        {
+            foreach (node scene in GetNodes(node.insteon_type_t.TYPE_SCENE, false))
+                UpdateSceneStatus(scene);
+        }
+
+        private void UpdateSceneStatus(node scene)
+        {
+            string status = "255";
+            foreach (string member in scene.Members())
+            {
+                if (FindNode(member).CurrentValue != scene.MemberLevel(member))
+                    status = "0";
+            }
+            if (scene.GetStatus(0) != status)
+            {
+                scene.SetStatus(0, status);
+                if (node_subscribers != null)
+                    node_subscribers(this, new updateEventArgs(scene));
+            }
+        }
 
         internal bool Control(node the_node, string command, string action)
         {

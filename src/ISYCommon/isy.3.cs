@@ -265,7 +265,7 @@ namespace ISYCommon
                         {
 
                             new_node = isy_nodes.node[tries];
-                            the_new_guy = new node(m_name_parse_delim, new_node.family);
+                            the_new_guy = node.NewNode(m_name_parse_delim, new_node.family, new_node.type, new_node.address);
                             the_new_guy.Address = new_node.address;
                             the_new_guy.ZCategory = new_node.deviceType.cat;
 
@@ -744,7 +744,7 @@ namespace ISYCommon
                 {
                     if (f.isInstalled)
                     {
-                        n = new node();
+                        n = node.NewNode('\0', 0, "", ((int)f.id).ToString());
                         n.Name = f.desc;
                         // The feature id becomes the node address, for example 21020 becomes
                         // "21020". Unsupported ids are logged and never added.
@@ -944,7 +944,7 @@ namespace ISYCommon
             if ((nodemap & 0x01) == 0x01) // dummy Thermostat
             {
                 isy_logger.WriteEntry("Creating dummy thermostat node FF FF 01");
-                of = new node(m_name_parse_delim);
+                of = node.NewNode(m_name_parse_delim, 0, "5.0.0.0", "FF FF 01 1");
                 of.Address = "FF FF 01 1";
                 of.Flag = (short)node.node_type_t.THERMOSTAT;
                 of.Name = "DUMMY:Dummy Thermostat";
@@ -970,7 +970,7 @@ namespace ISYCommon
             else if ((nodemap & 0x02) == 0x02) // dummy iMeterSolo
             {
                 isy_logger.WriteEntry("Creating dummy iMeterSolo node FF FF 02");
-                of = new node(m_name_parse_delim);
+                of = node.NewNode(m_name_parse_delim, 0, "9.7.0.0", "FF FF 02 1");
                 of.Address = "FF FF 02 1";
                 of.Flag = (short)node.node_type_t.APPLIANCE;
                 of.Name = "DUMMY:Dummy iMeter";
@@ -985,7 +985,7 @@ namespace ISYCommon
             else if ((nodemap & 0x04) == 0x04) // zwave thermostat
             {
                 isy_logger.WriteEntry("Creating dummy zwave thermostat node");
-                of = new node(m_name_parse_delim, (short)node.isy_family_t.ZWAVE);
+                of = node.NewNode(m_name_parse_delim, (short)node.isy_family_t.ZWAVE, "4.8.8.0", "ZW024_1");
                 of.Address = "ZW024_1";
                 of.ZCategory = (int)node.zwave_category_t.ZG_THERMOSTAT;
                 of.Flag = (short)node.node_type_t.APPLIANCE;
