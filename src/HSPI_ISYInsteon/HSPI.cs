@@ -1005,7 +1005,7 @@ namespace HSPI_ISYInsteon
             m_isy_info.WatchdogTimeout = ParseIntOpt(options, "WatchdogTimeout", 60000);
 
             Dictionary<isy.EventTypes, bool> fdict = cfg.GetMessageFilters();
-            for (isy.EventTypes f = isy.EventTypes.NONE; (int)f < 44; f++)
+            for (isy.EventTypes f = isy.EventTypes.NONE; f <= isy.EventTypes.LAST; f++)
             {
                 if (fdict.ContainsKey(f))
                     m_isy_info.m_filtered[(int)f] = fdict[f];

@@ -404,7 +404,7 @@ namespace HSPI_ISYInsteon
         {
             MessageFilters = new Dictionary<isy.EventTypes, bool>();
             // Covers enum values 0 through 43, one entry per event type.
-            for (isy.EventTypes type = isy.EventTypes.NONE; (int)type < 44; type++)
+            for (isy.EventTypes type = isy.EventTypes.NONE; type <= isy.EventTypes.LAST; type++)
             {
                 MessageFilters.Add(type, false);
             }

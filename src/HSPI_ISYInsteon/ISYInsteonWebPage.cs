@@ -282,7 +282,7 @@ namespace HSPI_ISYInsteon
             Dictionary<isy.EventTypes, bool> filters = cfg.GetMessageFilters();
 
             // check all messages as filtered
-            for (isy.EventTypes evt = isy.EventTypes.NONE; (int)evt < 44; evt++)
+            for (isy.EventTypes evt = isy.EventTypes.NONE; evt <= isy.EventTypes.LAST; evt++)
             {
                 filters[evt] = false;
             }
@@ -308,7 +308,7 @@ namespace HSPI_ISYInsteon
             }
             cfg.SaveMessageFilters(filters); // save config change
 
-            for (isy.EventTypes evt = isy.EventTypes.NONE; (int)evt < 44; evt++)
+            for (isy.EventTypes evt = isy.EventTypes.NONE; evt <= isy.EventTypes.LAST; evt++)
             {
                 HSPI.m_isy_info.m_filtered[(int)evt] = filters[evt]; // update runtime filters
             }
@@ -1194,7 +1194,7 @@ namespace HSPI_ISYInsteon
                 stb.Append("<tr><td class='tablecellodd' align='left'  colspan='2' >");
 
                 stb.Append("<table border=0 cellspacing=0><tr>");
-                for (isy.EventTypes evt = isy.EventTypes.NONE; (int)evt < 44; evt++)
+                for (isy.EventTypes evt = isy.EventTypes.NONE; evt <= isy.EventTypes.LAST; evt++)
                 {
                     int i = (int)evt;
                     if (i % 5 == 0)
