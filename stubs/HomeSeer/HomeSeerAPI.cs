@@ -26,7 +26,7 @@ namespace HomeSeerAPI
             public strTrigActInfo TrigActInfo;
         }
 
-        enum enumInterfaceStatus { OK, INFO, WARNING, CRITICAL, FATAL }
+        enum enumInterfaceStatus { OK, INFO, FATAL }
 
         struct strInterfaceStatus
         {
@@ -120,7 +120,7 @@ namespace HomeSeerAPI
     public class Enums
     {
         public enum CAPIControlType { Not_Specified, Button, TextBox_Number, Single_Text_from_List, ValuesRangeSlider }
-        public enum ConfigDevicePostReturn { DoneAndSave, DoneAndCancel, DoneAndCancelAndStay }
+        public enum ConfigDevicePostReturn { DoneAndSave }
         public enum HSEvent { CONFIG_CHANGE = 0x4000 }
         public enum REGISTRATION_MODES { UNKNOWN, FIRST_RUN, READY_TO_REGISTER, REGISTERED, TRIAL }
         [Flags]
@@ -213,7 +213,7 @@ namespace HomeSeerAPI
         [Serializable]
         public class DeviceTypeInfo
         {
-            public enum eDeviceAPI { No_API = 0, Plug_In = 4, Thermostat = 16 }
+            public enum eDeviceAPI { Plug_In = 4, Thermostat = 16 }
             public enum eDeviceType_Thermostat { Root = 99, Temperature = 2, Setpoint = 3, Mode_Set = 4, Fan_Mode_Set = 5, Operating_State = 6 }
 
             public eDeviceAPI Device_API;

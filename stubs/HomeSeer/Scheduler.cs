@@ -42,9 +42,7 @@ namespace Scheduler.Classes
         public void set_Location2(IHSApplication hs, string value) { location2 = value; }
         public string get_Device_Type_String(IHSApplication hs) { return typeString; }
         public void set_Device_Type_String(IHSApplication hs, string value) { typeString = value; }
-        public DeviceTypeInfo_m.DeviceTypeInfo get_DeviceType_Get(IHSApplication hs) { return typeInfo; }
         public void set_DeviceType_Set(IHSApplication hs, DeviceTypeInfo_m.DeviceTypeInfo value) { typeInfo = value; }
-        public string get_Code(IHSApplication hs) { return code; }
         public void set_Code(IHSApplication hs, string value) { code = value; }
         public void set_Can_Dim(IHSApplication hs, bool value) { canDim = value; }
         public void set_Status_Support(IHSApplication hs, bool value) { statusSupport = value; }
