@@ -891,15 +891,15 @@ namespace ISYCommon
         }
 
         /// <summary>
-        /// Insteon lights and scenes report 0-255 and HomeSeer shows them in percent; Z-Wave
-        /// reports percent already.
+        /// Insteon lights, scenes and locks report 0-255 and HomeSeer shows them in percent (a
+        /// lock's device reads 100 Locked); Z-Wave reports percent already.
         /// </summary>
         private bool PercentScaled
         {
             get
             {
                 return this.family != isy_family_t.ZWAVE &&
-                    (this.Dimmable || this.category == insteon_type_t.TYPE_SCENE);
+                    (this.Dimmable || this.category == insteon_type_t.TYPE_SCENE || this.category == insteon_type_t.TYPE_ACCESS_CONTROL);
             }
         }
 
