@@ -113,7 +113,8 @@ namespace ISYCommon
 
         /// <summary>
         /// Inverse of the fan mapping in GetStatus; values other than "0" and "1" are stored
-        /// unchanged.
+        /// unchanged. Units arrive as the unit name ("Celsius", "Fahrenheit") and are kept as 1 or
+        /// 2.
         /// </summary>
         internal override void SetStatus(int cap, string val)
         {
@@ -121,6 +122,9 @@ namespace ISYCommon
             {
                 case THERMOSTAT_CAP.Root: 
                     this.t_data[(THERMOSTAT_CAP)cap].AsString = "0";
+                    break;
+                case THERMOSTAT_CAP.Units:
+                    this.Units = val;
                     break;
                 case THERMOSTAT_CAP.Fan:
                     if (val == "0") this.t_data[(THERMOSTAT_CAP)cap].AsString = "8";
