@@ -114,10 +114,6 @@ namespace ISYCommon
                     {
                         theNode.Weather.SetValue(capability, val);
                         theNode.Weather.SetUnit(capability, unit);
-                        // Only capability 1 also updates the node's main status, with the value
-                        // and unit joined together.
-                        if (capability == 1)
-                            theNode.SetStatus(capability, val + unit);
                     }
                     // UpdateNode always builds tea, even when capability is 0. RaiseTriggers,
                     // ToString and Message all depend on UpdateNode having run first.
@@ -127,9 +123,9 @@ namespace ISYCommon
                 public void RaiseTriggers()
                 {
                     if (valid == false) return; // Safety first
-                    // The update is sent with capability 0 rather than the weather capability, so
-                    // subscribers see a refresh of the node as a whole.
-                    if (i.node_subscribers != null && capability > 0) i.node_subscribers(this, new updateEventArgs(theNode, 0));
+                    // The update carries the node's capability of this reading; the ISY numbers
+                    // the readings from 1, the weather node from 0.
+                    if (i.node_subscribers != null && capability > 0) i.node_subscribers(this, new updateEventArgs(theNode, capability - 1));
 
                     // filter debug entries for reporting only about the device events requested
                     if (!i.IsFiltered(type)) isy_logger.WriteEntry(isy.isyEvent.DEBUG1, "Notify subscribers of weather trigger event.");
