@@ -324,8 +324,7 @@ namespace HSPI_ISYInsteon
                     {
                         isy_logger.Debug("Calling device setup " + a_node.Name);
                         isy_logger.WriteEntry ("Calling device setup " + a_node.Name);
-                        // The factory returns null for unknown categories. That null is still
-                        // stored, which also keeps later passes from retrying setup for that
+                        // The stored setup also keeps later passes from retrying setup for that
                         // capability.
                         a_node.HADeviceInfo.Add(cap, HSDeviceSetup.setup(a_node, cap, is_new_device));
                     }
@@ -1919,14 +1918,12 @@ namespace HSPI_ISYInsteon
                     case node.insteon_type_t.TYPE_NODE_SERVER:
                         return new HSNodeServerSetup(isy_node, capability, new_device);
 
+                    // Unlisted categories (pool/spa, A/V, Brultech) are set up as unknown devices,
+                    // so they are owned by the plugin like the others.
                     case node.insteon_type_t.TYPE_UNKNOWN:
                     case node.insteon_type_t.TYPE_BRIDGE:
-                        return new HSUnknownSetup(isy_node, capability, new_device);
-
-                    // Unlisted categories give null; CreateHSRecord stores that null so setup is
-                    // not repeated for them.
                     default:
-                        return null;
+                        return new HSUnknownSetup(isy_node, capability, new_device);
                 }
             }
 
