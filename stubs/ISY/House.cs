@@ -374,6 +374,9 @@ namespace IsyStandIn
                 case "CLISPH": case "CLISPC": case "CLIMD": case "CLIFS": case "CLIHCS": case "CLIHUM":
                     Set(n, control, action, ev);
                     break;
+                case "RESET" when n.Props.ContainsKey("TPW"):   // an energy meter clears its total
+                    Set(n, "TPW", "0", ev);
+                    break;
                 default:   // BEEP, RESET, BMAN, SMAN, X10, ...: no change; the device reports its status
                     Report(n, ev);
                     break;
