@@ -51,15 +51,15 @@ namespace HSPI_ISYInsteon
 
             NameValueCollection parts = HttpUtility.ParseQueryString(data);
 
-            if (page == (ISYInsteon.IFACE_NAME + "_thermostats"))
+            if (page == (ISYInsteon.IFACE_NAME + ISYInsteon.INSTANCE_NAME + "_thermostats"))
             {
                 UpdateThermostats(page, ref parts, user, userRights);
             }
-            else if (page == (ISYInsteon.IFACE_NAME + "_status"))
+            else if (page == (ISYInsteon.IFACE_NAME + ISYInsteon.INSTANCE_NAME + "_status"))
             {
 
             }
-            else if (page == (ISYInsteon.IFACE_NAME + "_config"))
+            else if (page == (ISYInsteon.IFACE_NAME + ISYInsteon.INSTANCE_NAME + "_config"))
             {
                 if (parts["id"] == "save_options")
                 {
@@ -92,7 +92,7 @@ namespace HSPI_ISYInsteon
                     UpdateDeviceList(page, data, user, userRights);
                 }
             }
-            else if (page == (ISYInsteon.IFACE_NAME + "_profiling"))
+            else if (page == (ISYInsteon.IFACE_NAME + ISYInsteon.INSTANCE_NAME + "_profiles"))
             {
 
             }
@@ -443,9 +443,9 @@ namespace HSPI_ISYInsteon
             foreach (string key in parts.Keys)
             {
                 isy_logger.Trace(key + " = " + parts[key]);
-                if (key.StartsWith("savethermo_"))
+                if (parts[key].StartsWith("savethermo_"))
                 {
-                    int.TryParse(key.Split('_')[1], out Id);
+                    int.TryParse(parts[key].Split('_')[1], out Id);
                 }
             }
             if (Id != -1)
@@ -705,7 +705,7 @@ namespace HSPI_ISYInsteon
             try
             {
                 stb.Append(DivStart("ThermostatCTL", ""));
-                stb.Append(FormStart("ThermostatForm", ISYInsteon.IFACE_NAME + "_thermostats", "post", ""));
+                stb.Append(FormStart("ThermostatForm", ISYInsteon.IFACE_NAME + ISYInsteon.INSTANCE_NAME + "_thermostats", "post", ""));
                 stb.Append("<table width='1000' cellpadding='0' cellspacing='0' style='border-right: black thin solid; border-top: black thin solid; border-left: black thin solid; border-bottom: black thin solid;'>");
                 stb.Append("<tr><td colspan='9' style='background-color: #cdcdcd; text-align: left'>ISYInsteon Thermostat Status/Control</td></tr>");
                 stb.Append(ThermostatRow(true, new string[] { "Thermostat", "Operating Mode", "Fan Mode", "Temperature", "Humidity", "Cool Setpoint", "Heat Setpoint", "System Status", "" }));
@@ -753,7 +753,7 @@ namespace HSPI_ISYInsteon
                         tbl_row[6] = MakeSelectionList("heatsp:" + x.ToString(), opmodes, thermo_dict["heatsetpoint"]);
                         tbl_row[7] = thermo_dict["state"];
 
-                        jqButton buttSave = new jqButton("savethermo_" + x.ToString(), "Save", ISYInsteon.IFACE_NAME + "_thermostats", true);
+                        jqButton buttSave = new jqButton("savethermo_" + x.ToString(), "Save", ISYInsteon.IFACE_NAME + ISYInsteon.INSTANCE_NAME + "_thermostats", true);
                         tbl_row[8] = buttSave.Build();
 
                         stb.Append(ThermostatRow(false, tbl_row));
@@ -1144,7 +1144,7 @@ namespace HSPI_ISYInsteon
                                     "Built-in"
                                 };
 
-            string page_name = ISYInsteon.IFACE_NAME + "_config";
+            string page_name = ISYInsteon.IFACE_NAME + ISYInsteon.INSTANCE_NAME + "_config";
 
             jqButton buttSave;
 
