@@ -1250,6 +1250,10 @@ namespace HSPI_ISYInsteon
 								isy_logger.Status("Attempt to delete refID = "+((HSDeviceSetup)(a_node.HADeviceInfo[cap])).HSRefID.ToString()
 								+" -- " + a_node.FullName);
 								host.DeleteDevice(((HSDeviceSetup)(a_node.HADeviceInfo[cap])).HSRefID);
+								// The node no longer has a device for this capability, so showing it again
+								// creates and sets up a new one.
+								a_node.SetID(cap, 0);
+								a_node.HADeviceInfo.Remove(cap);
 							}
 							else
 							{
