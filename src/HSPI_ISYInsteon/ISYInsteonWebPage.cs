@@ -264,11 +264,17 @@ namespace HSPI_ISYInsteon
             // if IP credentials have changed we need to re-init the interface
             if (credentialsChanged)
             {
+                // A validation still waiting for the connection (InitIO's) takes the new one; a
+                // second would subscribe the event handlers twice.
+                bool validated = HSPI.m_isy_info.CurrentConnectionStatus == (int)isy.CONNECTION_STATUS.CONNECTED_DONE_INIT;
                 ISYInsteon.StartISY(options["Username"], options["Password"], options["IPAddress"], true);
-                Thread valThread = new Thread(HSPI.ValidateDevices);
-                valThread.IsBackground = true;
-                valThread.Name = "Device Validation";
-                valThread.Start();
+                if (validated)
+                {
+                    Thread valThread = new Thread(HSPI.ValidateDevices);
+                    valThread.IsBackground = true;
+                    valThread.Name = "Device Validation";
+                    valThread.Start();
+                }
             }
             isy_logger.TraceLeave();
         }

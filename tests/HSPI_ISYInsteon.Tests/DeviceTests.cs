@@ -16,9 +16,6 @@ namespace HSPI_ISYInsteon.Tests
             int mark = house.HS.Send("post ISYInsteon_config id=save_options&IPAddress=127.0.0.1:" + house.IsyPort + "&Username=admin&Password=admin" + options);
             house.HS.Out.Wait(House.Connected, mark, 120);
             house.Isy.Out.Wait("subscriber connected");
-            // On a first connection InitIO's validation and the Options form's both run; wait for every one started.
-            for (int i = 0; i < 240 && Regex.Matches(house.HS.Out.Text, House.Connected).Count < Regex.Matches(house.HS.Out.Text, "Verifying HomeSeer device records").Count; i++)
-                Thread.Sleep(500);
         }
 
         /// <summary>What the HomeSeer stand-in shows of one device: its line, associations, extra data and pairs.</summary>
