@@ -146,7 +146,7 @@ namespace HSPI_ISYInsteon
 		    ISYTriggers t = TriggerUtils.TriggerList[t_key];
 		    // The type is compared first so Check only runs on triggers of the incoming kind.
 		    if ((t.Data.TriggerType == e.Trigger) &&
-			(t.Check(e.Reason, e.Trigger.ToString(), e.Data, e.Instance))){
+			(t.Check(e.Reason, e.Address, e.Data, e.Instance))){
 			NewInfo = new HomeSeerAPI.IPlugInAPI.strTrigActInfo();
 			NewInfo.evRef = t.Data.evRef;
 			NewInfo.TANumber = (int)t.Data.TriggerType;
@@ -166,7 +166,7 @@ namespace HSPI_ISYInsteon
 		    foreach (ISYTriggers t in TriggerUtils.TriggerList.Values) {
 			if ((t.Data.TriggerType == e.Trigger) &&
 			    (t.Data.Address == e.Address) &&
-			    (t.Check(e.Reason, e.Trigger.ToString(), e.Data, e.Instance))){
+			    (t.Check(e.Reason, e.Address, e.Data, e.Instance))){
 			    NewInfo = new HomeSeerAPI.IPlugInAPI.strTrigActInfo();
 			    NewInfo.evRef = t.Data.evRef;
 			    NewInfo.TANumber = (int)t.Data.TriggerType;
@@ -184,7 +184,7 @@ namespace HSPI_ISYInsteon
 		    // passes fires.
 		    foreach (ISYTriggers t in TriggerUtils.TriggerList.Values) {
 			if ((t.Data.TriggerType == e.Trigger) &&
-			    (t.Check(e.Reason, e.Trigger.ToString(), e.Data, e.Instance))){
+			    (t.Check(e.Reason, e.Address, e.Data, e.Instance))){
 			    NewInfo = new HomeSeerAPI.IPlugInAPI.strTrigActInfo();
 			    NewInfo.evRef = t.Data.evRef;
 			    NewInfo.TANumber = (int)t.Data.TriggerType;

@@ -287,12 +287,13 @@ namespace HSPI_ISYInsteon
         {
             //instance will be the Channel value (1-7)
             //data will be the the actual value of the property referenced by reason and instance
-            int channel, value;
+            int channel;
+            double value;
 
             if (Configured)
             {
                 int.TryParse(instance, out channel);
-                int.TryParse(data, out value);
+                double.TryParse(data, out value);
                 // The reason must equal the Matches entry at the same index as Triggers.
                 // Reordering one array without the other breaks matching.
                 if (((reason == Matches[Data.Trigger])) && (Data.Channel == channel))
@@ -387,12 +388,12 @@ namespace HSPI_ISYInsteon
             }
         }
         /// <summary>
-        /// Matching is left entirely to the base implementation, and the Matches array is not used
-        /// here.
+        /// The X10 event carries the X10 address as trigger and the command as reason, for
+        /// example "A1" and "On".
         /// </summary>
         internal override bool Check(string reason, string trigger, string data, string instance)
         {
-            return base.Check(reason,trigger,data,instance);
+            return Configured && (Data.Address == trigger) && (reason == Matches[Data.Condition]);
 
         }
 
@@ -579,7 +580,7 @@ namespace HSPI_ISYInsteon
             // survives reloading.
             if (Data.Address == "")
             {
-                ISYCommon.node[] node = m_isy_info.GetNodes(ISYCommon.node.insteon_type_t.TYPE_ENERGY_MGMT, false);
+                ISYCommon.node[] node = m_isy_info.GetNodes(ISYCommon.node.insteon_type_t.TYPE_FLEX_MOD, false);
                 if (node.Length > 0)
                     Data.Address = node[0].Address;
             }
@@ -790,12 +791,12 @@ namespace HSPI_ISYInsteon
             }
         }
         /// <summary>
-        /// This always returns true, whatever the reason or data and whether or not the trigger is
+        /// Every communication error matches, whatever the reason or data, once the trigger is
         /// configured.
         /// </summary>
         internal override bool Check(string reason, string trigger, string data, string instance)
         {
-           return true;
+           return Configured;
         }
 
     }

@@ -308,14 +308,14 @@ namespace HSPI_ISYInsteon
                         break;
 
                     case 3:
-                        if (Data.Value < v)
+                        if (v < Data.Value)
                         {
                             return true;
                         }
                         break;
 
                     case 4:
-                        if (Data.Value > v)
+                        if (v > Data.Value)
                         {
                             return true;
                         }
@@ -499,7 +499,7 @@ namespace HSPI_ISYInsteon
     {
         internal string[] Conditions = { "Sends Temperature", "Sends Humidity", "Sends SetPoint", "Sends Operating Mode", 
                                          "Sends Heat / Cool state", "Sends Status Change"};
-        internal string[] Matches    = { "temperature", "hmidity", "setpoint", "operating mode", "Call for Heat/Cool", "CLICHANGE" };
+        internal string[] Matches    = { "temp", "humidity", "setpoint", "operating mode", "Call for Heat/Cool", "CLICHANGE" };
 
         internal ISYThermostatTrigger(TriggerData data)
         {

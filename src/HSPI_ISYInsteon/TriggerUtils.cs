@@ -76,7 +76,7 @@ namespace HSPI_ISYInsteon
             }
 
             // For fully cofigured triggers, add an entry to the list of triggers for the tied node
-            if (data.Valid)
+            if (tr.Configured)
             {
                 ISYCommon.isy_logger.Debug("  - " + tr.FormatUI());
             }
@@ -88,7 +88,7 @@ namespace HSPI_ISYInsteon
 
                 if (!nd.Empty)
                 {                    
-                    ISYCommon.isy_logger.Debug("Adding to " + nd.Name + " " + tr.FormatUI());
+                    ISYCommon.isy_logger.Debug("Adding to " + nd.Name + " " + (tr.Configured ? tr.FormatUI() : ""));
                     try
                     {
                         nd.TriggerList.Add(key);
@@ -283,7 +283,11 @@ namespace HSPI_ISYInsteon
                         {
                             tr = TriggerList[found_key];
 
-                            action_address = tr.Data.Address;
+                            // The listed trigger already holds the posted data, so the address it
+                            // was filed under is that of the node listing it.
+                            foreach (ISYCommon.node n in m_isy_info.GetNodes())
+                                if (n.TriggerList.Contains(found_key))
+                                    action_address = n.Address;
 
                             if (GetEventByRef(info.ref_num, out tr2))
                             {
@@ -301,7 +305,7 @@ namespace HSPI_ISYInsteon
                                         nd = m_isy_info.FindNode(action_address);
                                         if (!nd.Empty)
                                         {
-                                            ISYCommon.isy_logger.Debug("Deleteing from " + nd.Name + " " + tr.FormatUI());
+                                            ISYCommon.isy_logger.Debug("Deleteing from " + nd.Name + " " + (tr.Configured ? tr.FormatUI() : ""));
                                         
                                             try
                                             {

@@ -919,7 +919,7 @@ namespace ISYCommon
                         switch (t)
                         {
                             case "0":
-                                trigger = "Diconnected";
+                                trigger = "Disconnected";
                                 break;
                             case "1":
                                 trigger = "Connected";

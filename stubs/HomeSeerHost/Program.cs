@@ -411,7 +411,9 @@ namespace HomeSeerHost
             IPlugInAPI.strMultiReturn mr = Plugin.TriggerProcessPostUI(HttpUtility.ParseQueryString(post), e.Trigger);
             e.Trigger.DataIn = mr.DataOut;
             ConfigChange(evref, 3, "trigger changed");
-            Print("trigger " + evref + " configured " + Plugin.get_TriggerConfigured(e.Trigger) + ": " + Plugin.TriggerFormatUI(e.Trigger));
+            // As HomeSeer, the summary is asked for only once the trigger says it is configured.
+            bool configured = Plugin.get_TriggerConfigured(e.Trigger);
+            Print("trigger " + evref + " configured " + configured + (configured ? ": " + Plugin.TriggerFormatUI(e.Trigger) : ""));
             SavePage("trigger" + evref, Plugin.TriggerBuildUI(ControlId(e.Trigger, "T"), e.Trigger));
         }
 
