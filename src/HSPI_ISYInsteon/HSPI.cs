@@ -540,7 +540,9 @@ namespace HSPI_ISYInsteon
                                 int.TryParse(post_data[key], out temp);
                                 da.Level = temp;
                                 da.ActionType = CategoryToAction(da.DevType, da.Command);
-                                da.Command = "SET";
+                                // A thermostat keeps its set point command; only a variable is set.
+                                if (da.ActionType == ISYAction.ActionTypes.Value)
+                                    da.Command = "SET";
                             }
                         }
                     }

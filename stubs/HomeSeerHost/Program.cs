@@ -299,13 +299,13 @@ namespace HomeSeerHost
                             Print("event " + e.Ref + " " + e.Name + " trigger " + e.Trigger.TANumber + "/" + e.Trigger.SubTANumber + " action " + e.Action.TANumber);
                     break;
                 case "function":
-                    Print("function " + arg1 + ": " + Plugin.PluginFunction(arg1, Args(rest)));
+                    Print("function " + arg1 + ": " + (Plugin.PluginFunction(arg1, Args(rest)) ?? "(null)"));
                     break;
                 case "property":
-                    Print("property " + arg1 + ": " + Plugin.PluginPropertyGet(arg1, Args(rest)));
+                    Print("property " + arg1 + ": " + (Plugin.PluginPropertyGet(arg1, Args(rest)) ?? "(null)"));
                     break;
                 case "setproperty":
-                    Plugin.PluginPropertySet(arg1, rest);
+                    Plugin.PluginPropertySet(arg1, Value(rest));
                     Print("property " + arg1 + " set");
                     break;
                 case "status":
@@ -321,7 +321,17 @@ namespace HomeSeerHost
 
         static object[] Args(string rest)
         {
-            return rest == "" ? null : rest.Split(' ');
+            return rest == "" ? null : rest.Split(' ').Select(Value).ToArray();
+        }
+
+        // A typed word, as a script would pass it: a whole number, true/false, or text.
+        static object Value(string word)
+        {
+            int i;
+            bool b;
+            if (int.TryParse(word, out i))
+                return i;
+            return bool.TryParse(word, out b) ? (object)b : word;
         }
 
         string DeviceLine(DeviceRecord r)
