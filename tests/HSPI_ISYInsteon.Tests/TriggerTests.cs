@@ -97,16 +97,17 @@ namespace HSPI_ISYInsteon.Tests
                 id = Events.Add(house, "Flex", "T", 11, out flex);
                 Assert.Equal("True: Flex your Power is TRUE", Events.Post(house, flex, id, "ConditionList@=0"));
 
-                // Values that do not match, then the lamp's On: by then the others have been checked.
+                // Values that do not match, then flex's TRUE: by then the others have been checked.
                 mark = o.Mark;
                 house.Isy.Ask("event DOF 0 14 A1 01 1", "^ok");
                 Events.SetVariable(house, 1, 1, 7);
                 o.Wait("Door Count value 7", mark);
                 house.Isy.Ask("event _11 1 <value>65</value><unit>F</unit>", "^ok");
                 house.Isy.Ask("event _1 3 <![CDATA[[X10] B2/On (3)]]>", "^ok");
-                house.Isy.Ask("event DON 255 14 A1 01 1", "^ok");
-                o.Wait("^event " + lamp + " fired", mark);
-                Assert.DoesNotContain(o.Since(mark), l => l.StartsWith("event ") && l.Contains(" fired") && !l.StartsWith("event " + lamp + " "));
+                house.Isy.Ask("event _10 6 <text>TRUE</text>", "^ok");
+                o.Wait("^event " + flex + " fired", mark);
+                foreach (int ev in new[] { lamp, door, sky, x10 })
+                    Assert.Equal(0, Events.Fired(o, ev, mark));
 
                 mark = o.Mark;
                 Events.SetVariable(house, 1, 1, 3);
@@ -122,8 +123,8 @@ namespace HSPI_ISYInsteon.Tests
                 o.Wait("^event " + sky + " fired", mark);
                 house.Isy.Ask("event _1 3 <![CDATA[[X10] A1/On (3)]]>", "^ok");
                 o.Wait("^event " + x10 + " fired", mark);
-                house.Isy.Ask("event _10 6 <text>TRUE</text>", "^ok");
-                o.Wait("^event " + flex + " fired", mark);
+                house.Isy.Ask("event DON 255 14 A1 01 1", "^ok");
+                o.Wait("^event " + lamp + " fired", mark);
             }
         }
 
