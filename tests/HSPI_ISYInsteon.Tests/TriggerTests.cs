@@ -34,12 +34,17 @@ namespace HSPI_ISYInsteon.Tests
             house.Isy.Out.Wait("subscriber connected", mark);
         }
 
-        /// <summary>Posts the UI's fields (@ stands for the unique id); returns "True: summary" or "False".</summary>
+        /// <summary>
+        /// Posts the UI's fields (@ stands for the unique id); returns "True: summary" or "False".
+        /// A trigger is awaited back in the plug-in's list, which its change thread rebuilds.
+        /// </summary>
         internal static string Post(House house, int ev, string id, string fields)
         {
             string kind = id.Contains("_T") ? "trigger" : "action";
             int mark = house.HS.Send(kind + "post " + ev + " " + fields.Replace("@", id));
             house.HS.Out.Wait("^saved ", mark);
+            if (kind == "trigger")
+                house.HS.Out.Wait("Adding new trigger \\S+ - " + ev + " to global triggerlist", mark);
             return house.HS.Out.Wait("^" + kind + " " + ev + " configured (.*)$", mark).Groups[1].Value;
         }
 
