@@ -103,6 +103,28 @@ namespace ISYCommon
         }
 
         /// <summary>
+        /// A REST reply loaded as XML; null on failure.
+        /// </summary>
+        private XmlDocument RESTXml(string request)
+        {
+            string response = REST(request);
+            if (response == "")
+                return null;
+            XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
+            try
+            {
+                doc.LoadXml(response);
+                return doc;
+            }
+            catch (Exception e)
+            {
+                isy_logger.WriteEntry(ERROR, "REST " + request + " failed: " + e.Message);
+                return null;
+            }
+        }
+
+        /// <summary>
         /// Checks the credentials with a request that needs them.
         /// </summary>
         internal bool Authenticate()
@@ -213,21 +235,9 @@ namespace ISYCommon
         internal ArrayList RESTNodes()
         {
             ArrayList list = new ArrayList();
-            string response = REST("/rest/nodes");
-            if (response == "")
+            XmlDocument doc = RESTXml("/rest/nodes");
+            if (doc == null)
                 return list;
-
-            XmlDocument doc = new XmlDocument();
-            doc.XmlResolver = null;
-            try
-            {
-                doc.LoadXml(response);
-            }
-            catch (Exception e)
-            {
-                isy_logger.WriteEntry(ERROR, "REST node query failed: " + e.Message);
-                return list;
-            }
 
             Dictionary<string, string> folderName = new Dictionary<string, string>();
             Dictionary<string, string> folderParent = new Dictionary<string, string>();
@@ -281,21 +291,9 @@ namespace ISYCommon
         internal ArrayList RESTQueryNetworkResources()
         {
             ArrayList list = new ArrayList();
-            string response = REST("/rest/networking/resources");
-            if (response == "")
+            XmlDocument doc = RESTXml("/rest/networking/resources");
+            if (doc == null)
                 return list;
-
-            XmlDocument doc = new XmlDocument();
-            doc.XmlResolver = null;
-            try
-            {
-                doc.LoadXml(response);
-            }
-            catch (Exception e)
-            {
-                isy_logger.WriteEntry(ERROR, "REST network resource query failed: " + e.Message);
-                return list;
-            }
 
             foreach (XmlNode x in doc.DocumentElement.SelectNodes("NetRule"))
             {
