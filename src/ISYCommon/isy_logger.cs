@@ -283,7 +283,7 @@ namespace ISYCommon
 			}
 		}
 
-		public static void Trace (string msg) { Trace(Caller(), msg); }
+		public static void Trace (string msg) { if (Tracing) Trace(Caller(), msg); }
 
 		public static void Trace (string function, string msg)
 		{
@@ -292,10 +292,18 @@ namespace ISYCommon
 				WriteEntry(IL_INFO, "TRACE " + function + ": " + msg);
 		}
 
-		public static void TraceEnter () { TraceEnter(Caller(), ""); }
-		public static void TraceEnter (string msg) { TraceEnter(Caller(), msg); }
-		public static void TraceLeave () { TraceLeave(Caller(), ""); }
-		public static void TraceLeave (string msg) { TraceLeave(Caller(), msg); }
+		public static void TraceEnter () { if (Tracing) TraceEnter(Caller(), ""); }
+		public static void TraceEnter (string msg) { if (Tracing) TraceEnter(Caller(), msg); }
+		public static void TraceLeave () { if (Tracing) TraceLeave(Caller(), ""); }
+		public static void TraceLeave (string msg) { if (Tracing) TraceLeave(Caller(), msg); }
+
+		/// <summary>
+		/// Whether the calling function is looked up at all.
+		/// </summary>
+		private static bool Tracing
+		{
+			get { return m_trace_started && (TraceEnabled || Profiling); }
+		}
 
 		private static void TraceEnter (string function, string msg)
 		{

@@ -100,14 +100,7 @@ namespace ISYCommon
         /// </summary>
         internal enum thermostat_mode_t
         {
-            TM_OFF = 0,
-            TM_HEAT = 1,
-            TM_COOL = 2,
-            TM_AUTO = 3,
-            TM_FAN = 4,
-            TM_PGM_AUTO = 5,
-            TM_PGM_HEAT = 6,
-            TM_PGM_COOL = 7
+            TM_AUTO = 3
         }
 
         /// <summary>
@@ -115,8 +108,7 @@ namespace ISYCommon
         /// </summary>
         internal enum fan_mode_t
         {
-            FM_AUTO = 0,
-            FM_ON = 1
+            FM_AUTO = 0
         }
 
         /// <summary>
