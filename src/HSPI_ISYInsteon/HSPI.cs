@@ -1864,7 +1864,8 @@ namespace HSPI_ISYInsteon
         {
             get 
             {
-                return Enum.GetNames(typeof(ISYCommon.ISY_TRIGGERS)).Length;
+                // TRIGGER_NONE (0) is no trigger.
+                return Enum.GetNames(typeof(ISYCommon.ISY_TRIGGERS)).Length - 1;
             }
         }
 

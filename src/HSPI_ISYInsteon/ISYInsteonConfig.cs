@@ -403,7 +403,7 @@ namespace HSPI_ISYInsteon
         private void DefaultMessageFilters()
         {
             MessageFilters = new Dictionary<isy.EventTypes, bool>();
-            // Covers enum values 0 through 43, one entry per event type.
+            // Covers enum values 0 through LAST, one entry per event type.
             for (isy.EventTypes type = isy.EventTypes.NONE; type <= isy.EventTypes.LAST; type++)
             {
                 MessageFilters.Add(type, false);

@@ -266,7 +266,7 @@ namespace HSPI_ISYInsteon
             {
                 // A validation still waiting for the connection (InitIO's) takes the new one; a
                 // second would subscribe the event handlers twice.
-                bool validated = HSPI.m_isy_info.CurrentConnectionStatus == (int)isy.CONNECTION_STATUS.CONNECTED_DONE_INIT;
+                bool validated = HSPI.m_isy_info.CurrentConnectionStatus >= (int)isy.CONNECTION_STATUS.CONNECTED_AUTH;
                 ISYInsteon.StartISY(options["Username"], options["Password"], options["IPAddress"], true);
                 if (validated)
                 {

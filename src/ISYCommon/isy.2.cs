@@ -152,8 +152,8 @@ namespace ISYCommon
 
                 m_connection = 3;
 
-                // This must finish before stage 4 and before the ae event, because subscribers
-                // treat that event as the signal that the device list is complete.
+                // This must finish before stage 4 and before the ready_subscribers event, because
+                // subscribers treat that event as the signal that the device list is complete.
                 InitializeQuery();
 
                 m_connection = 4;
@@ -489,7 +489,7 @@ namespace ISYCommon
         }
 
         /// <summary>
-        /// Stores the new stage and raises z with true only at stage 4 or above, so every change
+        /// Stores the new stage and raises status_subscribers with true only at stage 4 or above, so every change
         /// below 4 is reported as disconnected.
         /// </summary>
         internal bool ConnectionStatus(int value)

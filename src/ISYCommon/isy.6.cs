@@ -155,9 +155,6 @@ namespace ISYCommon
             {
                 switch (x.Name)
                 {
-                    case "root":
-                        result.root = x.InnerText;
-                        break;
                     case "folder":
                         iFolder f = new iFolder();
                         ReadUDNode(f, x);
@@ -167,8 +164,6 @@ namespace ISYCommon
                         iNode n = new iNode();
                         ReadUDNode(n, x);
                         n.type = ChildText(x, "type");
-                        n.enabledSpecified = x["enabled"] != null;
-                        n.enabled = ChildText(x, "enabled") == "true";
                         n.deviceClass = ChildText(x, "deviceClass");
                         n.wattageSpecified = x["wattage"] != null;
                         n.wattage = XmlParseFunc.GetInt(x["wattage"]);
@@ -182,17 +177,6 @@ namespace ISYCommon
                         iGroup g = new iGroup();
                         ReadUDNode(g, x);
                         g.deviceGroup = ChildText(x, "deviceGroup");
-                        List<UDLink> links = new List<UDLink>();
-                        foreach (XmlNode l in x.SelectNodes("members/link"))
-                        {
-                            UDLink link = new UDLink();
-                            link.typeSpecified = l.Attributes["type"] != null;
-                            if (link.typeSpecified)
-                                link.type = short.Parse(l.Attributes["type"].Value);
-                            link.value = l.InnerText;
-                            links.Add(link);
-                        }
-                        g.link = links.ToArray();
                         groups.Add(g);
                         break;
                 }

@@ -1111,8 +1111,8 @@ namespace ISYCommon
             node n;
 
             // The node list mutex is held for the whole reconcile, including the events raised and
-            // the per-program status REST calls for new programs. Handlers of ad must not wait on
-            // this mutex from another thread.
+            // the per-program status REST calls for new programs. Handlers of update_subscribers
+            // must not wait on this mutex from another thread.
             nodelist_in_use.WaitOne();
 
             // Walks backwards so that RemoveAt(i) on a deleted program does not shift entries that
@@ -1197,7 +1197,7 @@ namespace ISYCommon
         private void D2DNotify()
         {
             // Raises an update for each program node returned by GetNodes with the flag set.
-            // Nothing is raised when no aa handler is attached.
+            // Nothing is raised when no node_subscribers handler is attached.
             node[] nodes = GetNodes( node.insteon_type_t.TYPE_PROGRAM, true );
             node n;
             for( int i = 0; i < nodes.Length; ++i )

@@ -133,15 +133,15 @@ namespace ISYCommon
 					{ m_index = Events.Count; }
 				else 
 				{ 
-					// Replays entries stored while paused. Clients get level 0 because the
-					// original level is not stored, and the text has no timestamp prefix.
+					// Replays entries stored while paused, with their level; the text has no
+					// timestamp prefix.
 					for (int i = m_index; i < Events.Count; i++) 
 					{
 						logEntry e = (logEntry)Events[i];
 						if (m_listeners != null) 
 							m_listeners.DynamicInvoke(new object[] {e.Message} );
 						if (m_clients != null) 
-							m_clients.DynamicInvoke(new object[] {0u, e.Message} );
+							m_clients.DynamicInvoke(new object[] {e.Level, e.Message} );
 					}
 				} 
 			}

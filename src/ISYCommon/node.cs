@@ -177,7 +177,7 @@ namespace ISYCommon
         private Dictionary<int, HADevice> ha_device_info = new Dictionary<int, HADevice>();
         private ThermostatData thermostat;
         private WeatherData weather;
-        private ElectricMeterData electric_meter;
+        private static ElectricMeterData electric_meter;
 
         //////////////////////////////////////////////////////////////////////////////////////////
         //  constructors
@@ -204,11 +204,6 @@ namespace ISYCommon
         internal node(char name_parse_delim) : this()
         {
             this.name_parse_delim = name_parse_delim;
-        }
-
-        internal node(char name_parse_delim, short family) : this(name_parse_delim)
-        {
-            this.family = FamilyOf(family, "");
         }
 
         /// <summary>
@@ -531,12 +526,16 @@ namespace ISYCommon
             }
         }
 
+        /// <summary>
+        /// The ISY's electricity readings and the FLEX prices: one meter, whichever node (the
+        /// electricity or the FLEX module) the event came from.
+        /// </summary>
         internal ElectricMeterData ElectricMeter
         {
             get
             {
-                if (this.electric_meter == null) this.electric_meter = new ElectricMeterData();
-                return this.electric_meter;
+                if (electric_meter == null) electric_meter = new ElectricMeterData();
+                return electric_meter;
             }
         }
 
@@ -706,8 +705,8 @@ namespace ISYCommon
                 case -7:  cmd = "DIM"; break;
                 case -10:
                     // Network resources are run by their ISY id, the address without its "NET".
-                    try { isy.RESTActivateNetworkResource(this.address.Substring(3)); }
-                    catch (Exception ex) { isy_logger.Error("Failed to run " + this.address + ". " + ex.Message); }
+                    if (isy.RESTActivateNetworkResource(this.address.Substring(3)) == "")
+                        isy_logger.Error("Failed to run " + this.address + ".");
                     return;
                 case -11: cmd = "RUNIF"; break;
                 case -12: cmd = "DFON"; break;

@@ -175,10 +175,9 @@ namespace IsyStandIn
                     p[Local(x)] = x.InnerText;
                     log.Append(" " + Local(x) + "=" + (x.FirstChild is XmlElement ? x.InnerXml : x.InnerText));
                 }
-            Console.WriteLine(log);
-
             if (action == "Subscribe")
             {
+                Console.WriteLine(log);
                 Subscribe(s);
                 return true;
             }
@@ -213,6 +212,7 @@ namespace IsyStandIn
                         break;
                 }
             }
+            Console.WriteLine(log);
             Reply(s, reply == null ? 500 : 200, reply);
             Push(ev);
             return false;
@@ -228,7 +228,6 @@ namespace IsyStandIn
 
         static void Rest(Stream s, string path)
         {
-            Console.WriteLine("request: REST " + path);
             string[] q = path.Trim('/').Split('/');
             string reply = null;
             List<IsyEvent> ev = new List<IsyEvent>();
@@ -263,6 +262,7 @@ namespace IsyStandIn
                 }
                 catch (FormatException) { reply = null; }
             }
+            Console.WriteLine("request: REST " + path);
             Reply(s, reply == null ? 404 : 200, reply);
             Push(ev);
         }

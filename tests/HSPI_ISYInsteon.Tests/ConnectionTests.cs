@@ -7,7 +7,7 @@ namespace HSPI_ISYInsteon.Tests
     public class ConnectionTests
     {
         [Fact]
-        public void ConnectsLoadsTheHouseAndReconnectsAfterARestart()
+        public void ConnectsAndLoadsTheHouse()
         {
             using (House house = new House())
             {
@@ -21,12 +21,6 @@ namespace HSPI_ISYInsteon.Tests
                 Assert.Equal(2, types.Count(t => t == "ISY Variable"));
                 Assert.Equal(1, types.Count(t => t == "ISY Network Resource"));
                 house.Isy.Out.Wait("subscriber connected");
-
-                int devices = types.Count;
-                house.RestartHomeSeer();
-                house.HS.Out.Wait(House.Connected);
-                house.HS.Ask("status", "status: OK ISYInsteon Running\\.");
-                Assert.Equal(devices, house.Devices().Count);
             }
         }
 

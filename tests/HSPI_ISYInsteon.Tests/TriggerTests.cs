@@ -76,7 +76,7 @@ namespace HSPI_ISYInsteon.Tests
                 Events.Connect(house);
                 Output o = house.HS.Out;
                 int mark = house.HS.Send("triggers");
-                o.Wait("^trigger 33:", mark);
+                o.Wait("^trigger 32:", mark);
                 Assert.Contains("trigger 1: An ISY Thermostat Event Happens", o.Since(mark));
                 Assert.Contains("trigger 5: An ISY Device Event Happens", o.Since(mark));
                 Assert.Contains("trigger 14: An ISY Variable Event Happens", o.Since(mark));
