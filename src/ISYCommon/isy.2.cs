@@ -489,8 +489,8 @@ namespace ISYCommon
         }
 
         /// <summary>
-        /// Stores the new stage and raises status_subscribers with true only at stage 4 or above, so every change
-        /// below 4 is reported as disconnected.
+        /// Stores the new stage and raises status_subscribers with true only at stage 4 or above, so
+        /// every change below 4 is reported as disconnected.
         /// </summary>
         internal bool ConnectionStatus(int value)
         {
