@@ -77,7 +77,9 @@ namespace HSPI_ISYInsteon.Tests
                 house.HS.Ask("post ISYInsteon_config id=save_options&IPAddress=127.0.0.1:" + house.IsyPort + "&Username=admin&Password=admin&AutoAdd=true", "^post ISYInsteon_config:");
                 Push(house, "add 14 B2 01 1 1.32.65.0 Newer Dimmer", "^Device \\d+ created: Newer Dimmer$");
                 // A kind the device factory does not list (pool/spa) is added, renamed and updated like the others.
+                int added = house.HS.Out.Mark;
                 Push(house, "add 14 C1 01 1 6.0.0.0 Pool Pump", "^Device \\d+ created: Pool Pump$");
+                house.HS.Out.Wait("SetupDevice  - Finished", added);
                 int pool = house.Device("\"Pool Pump\"");
                 Assert.Matches("type \"ISY Pool & Spa\"", DeviceTests.Detail(house, pool));
                 Push(house, "rename 14 C1 01 1 Spa Pump", "Updating Pool Pump to Spa Pump");
