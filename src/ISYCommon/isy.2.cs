@@ -1094,6 +1094,12 @@ namespace ISYCommon
                 D2DCommand(the_node, "runthen");
                 return true;
             }
+            else if (command.ToUpper() == "STOP" || command.ToUpper() == "ENABLE" || command.ToUpper() == "DISABLE" ||
+                     command.ToUpper() == "RUNATREBOOT" || command.ToUpper() == "NOTRUNATREBOOT")
+            {
+                D2DCommand(the_node, command);
+                return true;
+            }
             else if (command.ToUpper() == "TOGGLE")
             {
                 // Toggle rewrites command and action, which are ref parameters, so the caller sees

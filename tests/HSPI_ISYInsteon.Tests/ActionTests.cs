@@ -52,6 +52,8 @@ namespace HSPI_ISYInsteon.Tests
                 IsyShows(house, "14 A4 04 2", " ST=191");
                 Run(house, ev, id, "DevList@=P3&CmdList@=runthen", "Send runthen to Morning Wake Up");
                 IsyShows(house, "", "^program 3 .* s=21 ");
+                Run(house, ev, id, "DevList@=P3&CmdList@=disable", "Send disable to Morning Wake Up");
+                IsyShows(house, "", "^program 3 .* disabled$");
                 Run(house, ev, id, "DevList@=NET1&CmdList@=RUN", "Send RUN to ISY Network Send Alert");
                 IsyShows(house, "", "^resource 1 .* runs=1$");
                 Run(house, ev, id, "DevList@=14 A8 08 1&CmdList@=T_COOL", "Send T_COOL to Thermostat");
