@@ -32,7 +32,7 @@ namespace HSPI_ISYInsteon.Tests
             using (House house = new House())
             {
                 house.StartHomeSeer();
-                Events.Connect(house);
+                DeviceTests.Connect(house);
                 int ev;
                 string id = Events.Add(house, "Nothing chosen", "A", 1, out ev);
                 int mark = house.Isy.Out.Mark;

@@ -13,9 +13,9 @@ namespace HSPI_ISYInsteon.Tests
         /// <summary>Posts the Options form with further options and waits for the devices and the event subscription.</summary>
         internal static void Connect(House house, string options = "")
         {
-            int mark = house.HS.Send("post ISYInsteon_config id=save_options&IPAddress=127.0.0.1:" + house.IsyPort + "&Username=admin&Password=admin" + options);
-            house.HS.Out.Wait(House.Connected, mark, 120);
-            house.Isy.Out.Wait("subscriber connected");
+            int mark = house.Isy.Out.Mark;
+            house.Connect(options: options);
+            house.Isy.Out.Wait("subscriber connected", mark);
         }
 
         /// <summary>What the HomeSeer stand-in shows of one device: its line, associations, extra data and pairs.</summary>

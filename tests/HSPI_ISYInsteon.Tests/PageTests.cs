@@ -145,8 +145,7 @@ namespace HSPI_ISYInsteon.Tests
             using (House house = new House())
             {
                 house.StartHomeSeer();
-                house.Connect();
-                house.Isy.Out.Wait("subscriber connected");
+                DeviceTests.Connect(house);
                 string config = Page(house, "ISYInsteon_config");
                 Assert.Contains("<input type=checkbox name='deviceID' value='14 A2 02 1'/></td><td align='left' colspan='1'>Porch Light&nbsp;", config);
                 Assert.Contains("<input type=checkbox name='deviceLOCKED' value='14 A1 01 1'/>", config);
@@ -179,8 +178,7 @@ namespace HSPI_ISYInsteon.Tests
             using (House house = new House())
             {
                 house.StartHomeSeer();
-                house.Connect();
-                house.Isy.Out.Wait("subscriber connected");
+                DeviceTests.Connect(house);
 
                 int mark = Post(house, "ISYInsteon_config", "Logging=true&LogLevel=5&LogOutput=1&Tracing=true&traceList=GetPagePlugin&id=save_functions");
                 house.HS.Out.Wait("\t Logging to Console Enabled\\.", mark);

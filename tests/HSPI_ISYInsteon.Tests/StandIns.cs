@@ -164,9 +164,9 @@ namespace HSPI_ISYInsteon.Tests
         }
 
         /// <summary>Posts the Options form as a user would and waits for the devices.</summary>
-        public void Connect(string user = "admin", string password = "admin")
+        public void Connect(string user = "admin", string password = "admin", string options = "")
         {
-            int mark = HS.Send("post ISYInsteon_config id=save_options&IPAddress=127.0.0.1:" + IsyPort + "&Username=" + user + "&Password=" + password);
+            int mark = HS.Send("post ISYInsteon_config id=save_options&IPAddress=127.0.0.1:" + IsyPort + "&Username=" + user + "&Password=" + password + options);
             HS.Out.Wait(Connected, mark, 120);
         }
 

@@ -26,14 +26,6 @@ namespace HSPI_ISYInsteon.Tests
             return Regex.Match(File.ReadAllText(file), "_" + ev + "_" + kind + "\\d+_").Value;
         }
 
-        /// <summary>Connects as a user would and waits for the ISY's event channel.</summary>
-        internal static void Connect(House house)
-        {
-            int mark = house.Isy.Out.Mark;
-            house.Connect();
-            house.Isy.Out.Wait("subscriber connected", mark);
-        }
-
         /// <summary>
         /// Posts the UI's fields (@ stands for the unique id); returns "True: summary" or "False".
         /// A trigger is awaited back in the plug-in's list, which its change thread rebuilds.
@@ -73,7 +65,7 @@ namespace HSPI_ISYInsteon.Tests
             using (House house = new House())
             {
                 house.StartHomeSeer("log=debug");
-                Events.Connect(house);
+                DeviceTests.Connect(house);
                 Output o = house.HS.Out;
                 int mark = house.HS.Send("triggers");
                 o.Wait("^trigger 32:", mark);
@@ -139,7 +131,7 @@ namespace HSPI_ISYInsteon.Tests
             using (House house = new House())
             {
                 house.StartHomeSeer("log=debug");
-                Events.Connect(house);
+                DeviceTests.Connect(house);
                 int lamp, door;
                 string lampId = Events.Add(house, "Lamp on", "T", 5, out lamp);
                 Events.Post(house, lamp, lampId, "DevList@=14 A1 01 1&ConditionList@=0");
