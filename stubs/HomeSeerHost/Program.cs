@@ -420,11 +420,13 @@ namespace HomeSeerHost
             EventRecord e = Event(evref);
             IPlugInAPI.strMultiReturn mr = Plugin.TriggerProcessPostUI(HttpUtility.ParseQueryString(post), e.Trigger);
             e.Trigger.DataIn = mr.DataOut;
-            ConfigChange(evref, 3, "trigger changed");
             // As HomeSeer, the summary is asked for only once the trigger says it is configured.
             bool configured = Plugin.get_TriggerConfigured(e.Trigger);
             Print("trigger " + evref + " configured " + configured + (configured ? ": " + Plugin.TriggerFormatUI(e.Trigger) : ""));
             SavePage("trigger" + evref, Plugin.TriggerBuildUI(ControlId(e.Trigger, "T"), e.Trigger));
+            // Told last, as for a new trigger: the plug-in's change thread takes the trigger out of
+            // its list and files it anew, which the calls above must not meet.
+            ConfigChange(evref, 3, "trigger changed");
         }
 
         void SetAction(int evref, int number)
