@@ -1,3 +1,5 @@
+using System;
+using System.Threading;
 using Xunit;
 
 namespace HSPI_ISYInsteon.Tests
@@ -77,10 +79,11 @@ namespace HSPI_ISYInsteon.Tests
                 house.HS.Ask("post ISYInsteon_config id=save_options&IPAddress=127.0.0.1:" + house.IsyPort + "&Username=admin&Password=admin&AutoAdd=true", "^post ISYInsteon_config:");
                 Push(house, "add 14 B2 01 1 1.32.65.0 Newer Dimmer", "^Device \\d+ created: Newer Dimmer$");
                 // A kind the device factory does not list (pool/spa) is added, renamed and updated like the others.
-                int added = house.HS.Out.Mark;
                 Push(house, "add 14 C1 01 1 6.0.0.0 Pool Pump", "^Device \\d+ created: Pool Pump$");
-                house.HS.Out.Wait("SetupDevice  - Finished", added);
                 int pool = house.Device("\"Pool Pump\"");
+                // Its type is set by its set-up, which goes on after it is created (another device's may end first).
+                for (DateTime end = DateTime.Now.AddSeconds(20); !DeviceTests.Detail(house, pool).Contains("type \"ISY Pool & Spa\"") && DateTime.Now < end; )
+                    Thread.Sleep(300);
                 Assert.Matches("type \"ISY Pool & Spa\"", DeviceTests.Detail(house, pool));
                 Push(house, "rename 14 C1 01 1 Spa Pump", "Updating Pool Pump to Spa Pump");
                 Push(house, "set 14 C1 01 1 255", "^Device " + pool + " Spa Pump value 255$");
