@@ -552,6 +552,8 @@ namespace HSPI_ISYINSTEON
           // A slot that was never filled holds 0, and GetDeviceByRef then returns nothing to
           // rename.
           device = hs.GetDeviceByRef(IDs[i]);
+          if (device == null)
+            continue;
           devkey = address + "::" + (i - 1).ToString();
           isy_logger.WriteEntry(DEBUG, "Change " + device.Name + " " + device.iomisc + " to " + devkey);
           device.iomisc = devkey;
