@@ -635,7 +635,7 @@ namespace HSPI_ISYINSTEON
 
             /// <summary>
             /// Thermostat codes run from 16 upward, so selection markers are set for indices 0
-            /// through 27 here.
+            /// through 28 here.
             /// </summary>
             internal static void SetValues(Dictionary<string, string> data)
             {
@@ -646,7 +646,7 @@ namespace HSPI_ISYINSTEON
                 data.TryGetValue("state", out state);
                 data.TryGetValue("minutes", out s_level);
                 int.TryParse(state, out st);
-                for (int i = 0; i < 28; i++)
+                for (int i = 0; i <= 28; i++)
                 {
                     if (i == st)
                     {
