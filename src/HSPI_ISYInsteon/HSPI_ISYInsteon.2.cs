@@ -318,7 +318,7 @@ namespace HSPI_ISYINSTEON
             idVal += vbTab + "Rain Tomorrow" + rpad + "37";
             idVal += vbTab + "Snow Tomorrow" + rpad + "38";
             idVal += vbTab + "Coverage Tomorrow" + rpad + "39";
-            idVal += vbTab + "Intensity Tomorrow" + rpad + "30";
+            idVal += vbTab + "Intensity Tomorrow" + rpad + "40";
             idVal += vbTab + "Conditions Tomorrow" + rpad + "41";
             idVal += vbTab + "Cloud Conditions Tomorrow" + rpad + "42";
             idVal += vbCr;
@@ -552,7 +552,7 @@ namespace HSPI_ISYINSTEON
             // This is the last trigger. Its single option is both the display text and the stored
             // value.
             idVal += "When ISY sends: ";
-            idVal += vbTab + "Communication Error" + rpad + "Communication Error";
+            idVal += vbTab + "Communication Error" + rpad + "Communication Error" + vbTab + Convert.ToChar(1) + IFACE_NAME;
 
             return idVal;
         }
