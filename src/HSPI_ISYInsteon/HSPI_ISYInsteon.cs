@@ -415,18 +415,17 @@ public partial class HSPI : System.MarshalByRefObject
 			value = "4";
 			break;
 		case "mode_pgm_auto":
-			// The program modes send the number followed by a word, for example "5 Auto", and not
-			// just the number.
+			// The program modes send the plain mode number, as the other modes do.
 			command = "CLIMD";
-			value = "5 Auto";
+			value = "5";
 			break;
 		case "mode_pgm_heat":
 			command = "CLIMD";
-			value = "6 Heat";
+			value = "6";
 			break;
 		case "mode_pgm_cool":
 			command = "CLIMD";
-			value = "7 Cool";
+			value = "7";
 			break;
 		case "fan_on":
 			command = "CLIFS";
