@@ -259,10 +259,14 @@ namespace HSPI_ISYINSTEON
             /// carries value 29 (attime_low).
             /// </summary>
             static private string[] s_checked = new string[19];
+            /// <summary>
+            /// Option value carried at each option position 1 to 18; position 0 is unused.
+            /// </summary>
+            static private int[] s_values = { 0, 1, 29, 30, 31, 4, 32, 33, 34, 7, 35, 36, 37, 10, 38, 39, 40, 13, 14 };
 
             /// <summary>
             /// Stores the posted form values so the next ConditionHTML render shows them. Only the
-            /// entry whose index equals the posted state is marked selected.
+            /// entry whose option value equals the posted state is marked selected.
             /// </summary>
             static internal void SetValues(Dictionary<string, string> data)
             {
@@ -277,8 +281,8 @@ namespace HSPI_ISYINSTEON
                 for (int i = 0; i < 19; i++)
                 {
                     // The posted state is an option value such as 29, while these slots are option
-                    // positions, so only values under 19 line up with a slot here.
-                    if (i == state) s_checked[i] = " selected=\"yes\"";
+                    // positions, so each slot is matched through its option value.
+                    if (s_values[i] == state) s_checked[i] = " selected=\"yes\"";
                     else s_checked[i] = "";
                 }//for
             }//SetValues
