@@ -811,6 +811,7 @@ namespace HSPI_ISYInsteon
                 if(another_node.Empty) continue;
                 // Only capability 0 of each child node is linked under the root.
                 dv = (DeviceClass)host.GetDeviceByRef(another_node.GetID(0));
+                if (dv == null) continue;
                 dv.set_Relationship(host, Enums.eRelationship.Child);
                 // The child's old associations are cleared first, so a device never keeps links to
                 // an earlier parent.
