@@ -1088,8 +1088,8 @@ namespace HSPI_ISYInsteon
         }
         /// <summary>
         /// Data is parsed before the reason is checked, so a non-numeric data string throws here
-        /// for any reason. A TPW or CPW reading that fails the switch falls through to the
-        /// condition-index comparison below.
+        /// for any reason. A TPW or CPW reading never reaches the condition-index comparison
+        /// below.
         /// </summary>
         internal override bool Check(string reason, string trigger, string data, string instance)
         {
@@ -1127,7 +1127,10 @@ namespace HSPI_ISYInsteon
                     }
                 }
 
-                // For any reason other than a matching TPW or CPW, this matches when data equals
+                if (reason == "TPW" || reason == "CPW")
+                    return false;
+
+                // For any reason other than TPW or CPW, this matches when data equals
                 // the condition index as text. For example, Condition 2 matches data "2".
                 return (Data.Condition.ToString()== data);
 
