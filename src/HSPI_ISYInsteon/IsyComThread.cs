@@ -296,7 +296,15 @@ namespace ISYCommon
             }
             isy_logger.Notice("Subscription thread waited " + count + " seconds for ready.");
             isy_logger.WriteEntry("Attempting to connect to " + Host + " at port " + Port);
-            client = new System.Net.Sockets.TcpClient(Host, Port);
+            try
+            {
+                client = new System.Net.Sockets.TcpClient(Host, Port);
+            }
+            catch (SocketException ex)
+            {
+                isy_logger.Error("Unable to connect to " + Host + " at port " + Port + ": " + ex.Message);
+                return;
+            }
             if (!client.Connected)
             {
                 isy_logger.Error("Client not connected to " + Port);
@@ -416,6 +424,7 @@ namespace ISYCommon
                     break;
                 count = 0;
                 so.offset = 0;
+                receiveDone.Reset();
                 client.Client.BeginReceive(so.buffer, 0, StateObject.bufsize, SocketFlags.None, new AsyncCallback(ReceiveCallback), so);
                 receiveDone.WaitOne();
             }
@@ -448,14 +457,16 @@ namespace ISYCommon
 
             if (bytesreceivd > 0)
             {
+                bytesreceivd += so.offset;
                 int indexOffset = 0;
                 byte[] maskkey = new byte[4];
 
-               while ((so.buffer[0] & 0x80) == 0x80)
+               while (indexOffset < bytesreceivd && (so.buffer[indexOffset] & 0x80) == 0x80)
                 {
-                    int opcode = so.buffer[0] & 0x0F;
-                    int len = so.buffer[1] & 0x7F;
-                    int mask = so.buffer[1] & 0x80;
+                    int frameStart = indexOffset;
+                    int opcode = so.buffer[indexOffset] & 0x0F;
+                    int len = so.buffer[indexOffset + 1] & 0x7F;
+                    int mask = so.buffer[indexOffset + 1] & 0x80;
                     indexOffset += 2;
                     if (len == 126)
                         len = (so.buffer[indexOffset++] << 8) + so.buffer[indexOffset++];                    
@@ -518,13 +529,14 @@ namespace ISYCommon
                                 }break;
                         }//end switch data->opcode
 
-                        receiveDone.Set();
-                        return;
+                        indexOffset += len;
                     }
                     else
                     {
                         isy_logger.WriteEntry("Need more data to complete frame");
-                        client.Client.BeginReceive(so.buffer, 0, StateObject.bufsize, SocketFlags.None, new AsyncCallback(ReceiveCallback), so);
+                        so.offset = bytesreceivd - frameStart;
+                        Buffer.BlockCopy(so.buffer, frameStart, so.buffer, 0, so.offset);
+                        client.Client.BeginReceive(so.buffer, so.offset, StateObject.bufsize - so.offset, SocketFlags.None, new AsyncCallback(ReceiveCallback), so);
                         return;
                     }
                 }
