@@ -156,10 +156,10 @@ namespace HSPI_ISYINSTEON
             s += Row("", "");
             // The admin console link is built from the hub address read above.
             s += Row("<input type=\"button\" class=\"formbutton\" style=\"width: 160px\"" +
-                     "value=\"Launch Admin Console\" onClick=\"location.href='" +
+                     "value=\"Launch Admin Console\" onClick=\"window.open('" +
                      "http://" +
                      isy_url +
-                     "/admin target=_blank'\"></input>",
+                     "/admin', '_blank')\"></input>",
                      "<input class=\"formbutton\" type=\"submit\" name=\"resync\" style=\"width: 160px\"" +
                      "value=\"Resync with ISY\"></input>");
 
