@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 
 namespace ISYCommon
 {
@@ -919,9 +920,9 @@ namespace ISYCommon
 			float nval = 0;
 			if (element != null)
 			{
-				// Parses with the current culture's number format, so which decimal separator is
-				// accepted depends on the machine's regional settings.
-				Single.TryParse(element.InnerText, out nval);
+				// Parses with the invariant culture's number format, so the period is the decimal
+				// separator regardless of the machine's regional settings.
+				Single.TryParse(element.InnerText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out nval);
 			}
 
 			return nval;
