@@ -275,7 +275,7 @@ namespace ISYCommon
                 ds.Add(ni.address, ni);
             }
             // -- Process the current device list
-            foreach (node n in isy_node)
+            foreach (node n in new ArrayList(isy_node))
             {
                 if (n.ISYDevice)
                 {
