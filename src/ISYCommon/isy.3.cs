@@ -421,10 +421,11 @@ namespace ISYCommon
                             }
 
                             SceneProfile[] p = null;
+                            int profile_tries = 0;
 
-                            // This retries without limit. If GetSceneProfiles keeps failing,
-                            // startup hangs here. The retry flag is shared with the node-config
-                            // loop above, which has already reset it to false.
+                            // Logs a warning every 400 failed tries and gives up after 4000 tries,
+                            // leaving the group with no members. The retry flag is shared with the
+                            // node-config loop above, which has already reset it to false.
                             do
                             {
                                 try
@@ -432,8 +433,20 @@ namespace ISYCommon
                                     p = GetSceneProfiles(new_group.address, "none");
                                     retry = false;
                                 }
-                                catch 
+                                catch (Exception e)
                                 {
+                                    if ((profile_tries += 1) % 400 == 0)    // log entry every 400 tries
+                                    {
+                                        isy_logger.WriteEntry(WARNING, "ISY scene profile query failed for group " + new_group.name + ": " + e.Message);
+
+                                        if (profile_tries == 4000)
+                                        {
+                                            isy_logger.WriteEntry(ERROR, "ISY scene profile query failed for group " + new_group.name + ".");
+                                            p = new SceneProfile[0];
+                                            retry = false;
+                                            break;
+                                        }
+                                    }
                                     retry = true;
                                     Thread.Sleep(m_delay);
                                 }
