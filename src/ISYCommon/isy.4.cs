@@ -117,7 +117,7 @@ namespace ISYCommon
                     }
                     // UpdateNode always builds tea, even when capability is 0. RaiseTriggers,
                     // ToString and Message all depend on UpdateNode having run first.
-                    tea = new triggerEventArgs(ISY_TRIGGERS.ISY_WEATHER, theNode.Address, theNode.Weather.Label(capability), val.ToString(), theNode);
+                    tea = new triggerEventArgs(ISY_TRIGGERS.ISY_WEATHER, theNode.Address, theNode.Weather.Label(capability), val, theNode);
                 }
 
                 public void RaiseTriggers()
@@ -1078,7 +1078,7 @@ namespace ISYCommon
                                 m = info["bPrice"].InnerText;
                                 // A missing or unparsable price turns into 0.0, so one bad price
                                 // does not drop the other.
-                                base_price = double.Parse(m);
+                                base_price = double.Parse(m, CultureInfo.InvariantCulture);
                             }
                             catch
                             {
@@ -1087,7 +1087,7 @@ namespace ISYCommon
                             try
                             {
                                 m = info["cPrice"].InnerText;
-                                current_price = double.Parse(m);
+                                current_price = double.Parse(m, CultureInfo.InvariantCulture);
                             }
                             catch
                             {
