@@ -210,10 +210,10 @@ namespace ISYCommon
 
 					// Listeners and clients run inside logger_lock, so a slow one delays logging
 					// on every other thread.
-					if (m_listeners != null)
+					if (m_listeners != null && (!m_pause || !m_enabled))
 						m_listeners.DynamicInvoke(new object[] {m} );
 
-					if (m_clients != null)
+					if (m_clients != null && (!m_pause || !m_enabled))
 						m_clients.DynamicInvoke(new object[] {level, m} );
 
 					if (m_enabled)
