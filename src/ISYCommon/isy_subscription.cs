@@ -218,7 +218,8 @@ namespace ISYCommon
           #endregion
 
           if ( scene_event != null )
-            scene_event.BeginInvoke( this, new EventArgs(), null, null );
+            foreach ( StartSceneCheck handler in scene_event.GetInvocationList() )
+              handler.BeginInvoke( this, new EventArgs(), null, null );
 
           // Set by read when the watchdog signalled a failure, so the restart is logged only once
           // the new subscription is in place.
@@ -254,6 +255,7 @@ namespace ISYCommon
       catch ( Exception e )
       {
         isy_logger.WriteEntry( DEBUG1, "Subscribe: Exception: " + e.Message );
+        m_running = false;
         #region testing
         if ( trigger_event != null )
           trigger_event( this, new triggerEventArgs( ISY_TRIGGERS.ISY_CONNECTION,
@@ -389,7 +391,12 @@ namespace ISYCommon
             m_isy.WatchdogEvent.Set();
             do
             {
-              stream.Read( b, 0, 1 );
+              if ( stream.Read( b, 0, 1 ) <= 0 )
+              {
+                isy_logger.WriteEntry( ERROR, "The subscription connection to ISY has dropped." );
+                stream.Close();
+                return false;
+              }
               if ( b[0] != '\r' && b[0] != '\n' )
                 msg += Encoding.UTF8.GetString( b );
             }
