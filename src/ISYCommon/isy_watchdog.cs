@@ -92,8 +92,9 @@ namespace ISYCommon
 					// subscription reader to drop and reconnect.
 					if ( m_isy.WatchdogEvent.WaitOne( m_timeout, false ) == false )
 					{
-						if ( timeout_event != null )
-							timeout_event( this, new isyEventArgs( me ) );
+						NotificationEvent handler = timeout_event;
+						if ( handler != null )
+							handler( this, new isyEventArgs( me ) );
 						// Reset network subscription 
 						m_isy.SubscribeEvent.Set();
 					}
