@@ -741,9 +741,8 @@ namespace ISYCommon {
 							break;
 
 						// Compass text is kept as given. A point on the list becomes a sector
-						// index, for example "NE" becomes 2 and "W" becomes 12. Anything else,
-						// including "NNW", is tried as a number and becomes 0 if it does not
-						// parse.
+						// index, for example "NE" becomes 2 and "W" becomes 12. Anything else
+						// is tried as a number and becomes 0 if it does not parse.
 						case WEATHER.WindDirection:
 						case WEATHER.GustDirection:
 							s_value = value.ToString();
@@ -806,6 +805,10 @@ namespace ISYCommon {
 
 								case "NW":
 									d_value = 14;
+									break;
+
+								case "NNW":
+									d_value = 15;
 									break;
 
 								default:
