@@ -73,7 +73,7 @@ namespace HSPI_ISYInsteon.Tests
                 Assert.Contains("trigger 5: An ISY Device Event Happens", o.Since(mark));
                 Assert.Contains("trigger 14: An ISY Variable Event Happens", o.Since(mark));
 
-                int lamp, door, temp, prog, power, sky, x10, flex;
+                int lamp, door, temp, prog, power, sky, x10, flex, meter;
                 string id = Events.Add(house, "Lamp on", "T", 5, out lamp);
                 // The condition list only appears once a device is chosen: the field is posted empty.
                 Assert.Equal("False", Events.Post(house, lamp, id, "DevList@=14 A1 01 1&ConditionList@="));
@@ -87,6 +87,8 @@ namespace HSPI_ISYInsteon.Tests
                 Assert.Equal("True: The Porch Light At Dusk Becomes True", Events.Post(house, prog, id, "DevList@=P2&ConditionList@=0"));
                 id = Events.Add(house, "Power", "T", 7, out power);
                 Assert.Equal("True: The ISY Module Electricity Monitor Channel 1 Utilization is Greater Than 100", Events.Post(house, power, id, "TriggerList@=0&ChannelList@=1&ConditionList@=3&ValueItem@=100"));
+                id = Events.Add(house, "Meter at 500 W", "T", 13, out meter);
+                Assert.Equal("True: The House Meter Current Power is Equal 500", Events.Post(house, meter, id, "DevList@=14 A9 09 1&TriggerList@=1&ConditionList@=0&ValueItem@=500"));
                 id = Events.Add(house, "Warm", "T", 6, out sky);
                 Assert.Equal("True: Temperature is Greater Than 70", Events.Post(house, sky, id, "DevList@=0&ConditionList@=4&ValueItem@=70"));
                 id = Events.Add(house, "X10 A1", "T", 8, out x10);
@@ -101,9 +103,11 @@ namespace HSPI_ISYInsteon.Tests
                 o.Wait("Door Count value 7", mark);
                 house.Isy.Ask("event _11 1 <value>65</value><unit>F</unit>", "^ok");
                 house.Isy.Ask("event _1 3 <![CDATA[[X10] B2/On (3)]]>", "^ok");
+                // A total power of 0 is not the current power, whatever the condition's index.
+                house.Isy.Ask("event TPW 0 14 A9 09 1", "^ok");
                 house.Isy.Ask("event _10 6 <text>TRUE</text>", "^ok");
                 o.Wait("^event " + flex + " fired", mark);
-                foreach (int ev in new[] { lamp, door, sky, x10 })
+                foreach (int ev in new[] { lamp, door, sky, x10, meter })
                     Assert.Equal(0, Events.Fired(o, ev, mark));
 
                 mark = o.Mark;
@@ -116,6 +120,8 @@ namespace HSPI_ISYInsteon.Tests
                 house.Isy.Ask("event _13 2 <channel num=\"1\"><power unit=\"W\">123.4</power><total unit=\"kWh\">10</total><voltage unit=\"V\">120</voltage>"
                     + "<polarized unit=\"W\">5</polarized><current unit=\"A\">1.2</current></channel>", "^ok");
                 o.Wait("^event " + power + " fired", mark);
+                house.Isy.Ask("event CPW 500 14 A9 09 1", "^ok");
+                o.Wait("^event " + meter + " fired", mark);
                 house.Isy.Ask("event _11 1 <value>75</value><unit>F</unit>", "^ok");
                 o.Wait("^event " + sky + " fired", mark);
                 house.Isy.Ask("event _1 3 <![CDATA[[X10] A1/On (3)]]>", "^ok");
