@@ -151,15 +151,20 @@ namespace HSPI_ISYInsteon.Tests
                 Assert.Contains("<input type=checkbox name='deviceLOCKED' value='14 A1 01 1'/>", config);
                 int porch = house.Device("\"Porch Light\"");
 
-                int mark = Post(house, "ISYInsteon_config", "deviceID=14+A2+02+1&id=save_hidden");
+                int keypadB = house.Device("\"Keypad B\"");
+                int mark = Post(house, "ISYInsteon_config", "deviceID=14+A2+02+1&deviceID=14+A3+03+2&id=save_hidden");
                 house.HS.Out.Wait("Device " + porch + " deleted", mark);
+                house.HS.Out.Wait("Device " + keypadB + " deleted", mark);
                 Assert.DoesNotContain(house.Devices().Values, d => d.Contains("\"Porch Light\""));
                 Assert.Contains("name='deviceID' value='14 A2 02 1' checked='yes'/>", Page(house, "ISYInsteon_config"));
 
-                mark = Post(house, "ISYInsteon_config", "id=save_hidden");
+                // Shown again, the porch light regroups the devices: the keypad keeps its other
+                // buttons although button B, still hidden, has no device.
+                mark = Post(house, "ISYInsteon_config", "deviceID=14+A3+03+2&id=save_hidden");
                 house.HS.Out.Wait("Device \\d+ created: Porch Light", mark);
                 house.HS.Ask("device " + house.Device("\"Porch Light\""), "pair Both 255 \"On\"");
                 Assert.Contains("name='deviceID' value='14 A2 02 1'/>", Page(house, "ISYInsteon_config"));
+                house.HS.Ask("device " + house.Device("\"Keypad Main\""), "^  associated " + house.Device("\"Keypad C\"") + "$");
 
                 Post(house, "ISYInsteon_config", "deviceLOCKED=14+A1+01+1&id=save_hidden");
                 Assert.Contains("name='deviceLOCKED' value='14 A1 01 1' checked='yes'/>", Page(house, "ISYInsteon_config"));
