@@ -79,6 +79,19 @@ namespace HSPI_ISYInsteon.Tests
         }
 
         [Fact]
+        public void SensorReadingsGiveTheirNumber()
+        {
+            node weather = node.NewNode('\0', 0, "", "21020");
+            weather.SetStatus((int)weather_node.WEATHER.WindDirection, "NNW");
+            Assert.Equal(15, weather.Value((int)weather_node.WEATHER.WindDirection));
+
+            // Slot 1 of this multi-sensor is its humidity.
+            node sensor = new multisensor_node(4);
+            sensor.SetStatus(1, "45.6");
+            Assert.Equal(46, sensor.Value(1));
+        }
+
+        [Fact]
         public void TheNameSplitsIntoLocationsAtTheDelimiter()
         {
             node n = new node('/');
