@@ -70,7 +70,7 @@ namespace ISYCommon
             internal string AsString
             {
                 get { return s_value; }
-                set { s_value = value; double.TryParse(value, out d_value); int.TryParse(value, out i_value); }
+                set { s_value = value; double.TryParse(value, out d_value); i_value = (int)d_value; }
             }
         } // BrultechValues
 

@@ -524,7 +524,7 @@ namespace ISYCommon
                 {
                     this.s_value = value;
                     Double.TryParse(value, out this.d_value);
-                    Int32.TryParse(value, out this.i_value);
+                    this.i_value = (int)Math.Round(this.d_value, 0, MidpointRounding.AwayFromZero);
                 }
             }
         }
