@@ -8,6 +8,7 @@
 /// with the library and will be raised when the designated event occurs.
 /// 
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Windows.Forms;
 using System.Threading;
@@ -1132,19 +1133,19 @@ namespace ISYCommon
                                         channel = channelNode.Attributes["num"].Value;
                                         ch_num = Int32.Parse(channel);
 
-                                        utilization = Double.Parse(channelNode["power"].InnerText);
+                                        utilization = Double.Parse(channelNode["power"].InnerText, CultureInfo.InvariantCulture);
                                         u_units = channelNode["power"].Attributes["unit"].Value;
-                                        total = Double.Parse(channelNode["total"].InnerText);
+                                        total = Double.Parse(channelNode["total"].InnerText, CultureInfo.InvariantCulture);
                                         t_units = channelNode["total"].Attributes["unit"].Value;
-                                        voltage = Double.Parse(channelNode["voltage"].InnerText);
+                                        voltage = Double.Parse(channelNode["voltage"].InnerText, CultureInfo.InvariantCulture);
                                         v_units = channelNode["voltage"].Attributes["unit"].Value;
 
                                         if (ch_num < 3)
                                         {
                                             // For non-voltage channels (1 and 2) we also have these values:
-                                            polarized = Double.Parse(channelNode["polarized"].InnerText);
+                                            polarized = Double.Parse(channelNode["polarized"].InnerText, CultureInfo.InvariantCulture);
                                             p_units = channelNode["polarized"].Attributes["unit"].Value;
-                                            current = Double.Parse(channelNode["current"].InnerText);
+                                            current = Double.Parse(channelNode["current"].InnerText, CultureInfo.InvariantCulture);
                                             c_units = channelNode["current"].Attributes["unit"].Value;
                                         }
 
@@ -1177,35 +1178,35 @@ namespace ISYCommon
                                         trigger = "channels";
                                         break;
                                     case "2":	// Channel Utilization
-                                        utilization = Double.Parse(valueNode["value"].Value);
+                                        utilization = Double.Parse(valueNode["value"].Value, CultureInfo.InvariantCulture);
                                         u_units = valueNode["unit"].Value;
 
                                         message = theNode.FullName + " channel " + channel + " utilization now at " + utilization.ToString() + " " + u_units;
                                         trigger = "utilization";
                                         break;
                                     case "3":	// Channel Total
-                                        total = Double.Parse(valueNode["value"].Value);
+                                        total = Double.Parse(valueNode["value"].Value, CultureInfo.InvariantCulture);
                                         t_units = valueNode["unit"].Value;
 
                                         message = theNode.FullName + " channel " + channel + " total now at " + total.ToString() + " " + t_units;
                                         trigger = "total";
                                         break;
                                     case "4":	// Channel Voltage
-                                        voltage = Double.Parse(valueNode["value"].Value);
+                                        voltage = Double.Parse(valueNode["value"].Value, CultureInfo.InvariantCulture);
                                         v_units = valueNode["unit"].Value;
 
                                         message = theNode.FullName + " channel " + channel + " voltage now at " + voltage.ToString() + " " + v_units;
                                         trigger = "voltage";
                                         break;
                                     case "5":	// Channel Polarized
-                                        polarized = Double.Parse(valueNode["value"].Value);
+                                        polarized = Double.Parse(valueNode["value"].Value, CultureInfo.InvariantCulture);
                                         p_units = valueNode["unit"].Value;
 
                                         message = theNode.FullName + " channel " + channel + " polarized now at " + polarized.ToString() + " " + p_units;
                                         trigger = "polarized";
                                         break;
                                     case "6":	// Channel Current
-                                        current = Double.Parse(valueNode["value"].Value);
+                                        current = Double.Parse(valueNode["value"].Value, CultureInfo.InvariantCulture);
                                         c_units = valueNode["unit"].Value;
 
                                         message = theNode.FullName + " channel " + channel + " current now at " + current.ToString() + " " + c_units;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 
 namespace ISYCommon
@@ -70,7 +71,7 @@ namespace ISYCommon
             internal string AsString
             {
                 get { return s_value; }
-                set { s_value = value; double.TryParse(value, out d_value); i_value = (int)d_value; }
+                set { s_value = value; double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out d_value); i_value = (int)d_value; }
             }
         } // BrultechValues
 

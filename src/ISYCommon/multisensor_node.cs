@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Web;
 
@@ -405,7 +406,7 @@ namespace ISYCommon
                 set
                 {
                     this.s_value = value;
-                    Double.TryParse(value, out this.d_value);
+                    Double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out this.d_value);
                     this.i_value = (int)Math.Round(this.d_value, 0, MidpointRounding.AwayFromZero);
                 }
             }

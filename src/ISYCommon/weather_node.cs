@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 
 namespace ISYCommon {
@@ -714,7 +715,7 @@ namespace ISYCommon {
 				set {
 					// A string that does not parse sets d_value to 0. For the table-mapped kinds
 					// that then selects the blank entry 0.
-					Double.TryParse(value, out d_value);
+					Double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out d_value);
 					switch (wv_type) {
 						case WEATHER.ClimateConditions:
 						case WEATHER.ConditionsTomorrow:
@@ -812,7 +813,7 @@ namespace ISYCommon {
 									break;
 
 								default:
-									Double.TryParse(value, out d_value);
+									Double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out d_value);
 									break;
 							}
 							break;
