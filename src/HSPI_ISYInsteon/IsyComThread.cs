@@ -352,7 +352,8 @@ namespace ISYCommon
                 trigger_subscribers(this, new triggerEventArgs(ISY_TRIGGERS.ISY_CONNECTION, "Connected", "Subscribed.", "", new node()));
             }
             if (scene_subscribers != null)
-                scene_subscribers.BeginInvoke(this, new System.EventArgs(), null, null);
+                foreach (StartSceneCheck handler in scene_subscribers.GetInvocationList())
+                    handler.BeginInvoke(this, new System.EventArgs(), null, null);
             receive_thread = new Thread(this.ReceiveLoop);
             receive_thread.IsBackground = true;
             receive_thread.Start();
