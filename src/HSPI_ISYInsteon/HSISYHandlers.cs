@@ -14,9 +14,9 @@ namespace HSPI_ISYInsteon
 	private static ISYCommon.isy m_isy_info = ISYCommon.isy.Instance;
 
 	internal static void NodeUpdateHandler(object sender, ISYCommon.updateEventArgs e ) {
-	    DeviceClass _new_device;
+	    DeviceClass device;
 	    int dev_ref;
-	    int bytes=0;
+	    int new_value=0;
 	    double status;
 
 	    ISYCommon.isy_logger.TraceEnter(e.ToString());
@@ -25,11 +25,11 @@ namespace HSPI_ISYInsteon
 	    // enabled is copied; otherwise the update is dropped without change.
 	    if (dev_ref >= 0 && e.Node.Enabled) {
 
-		_new_device = (DeviceClass)ISYInsteon.host.GetDeviceByRef(dev_ref);
-		if (_new_device != null) {
+		device = (DeviceClass)ISYInsteon.host.GetDeviceByRef(dev_ref);
+		if (device != null) {
 		    // Current server value, read before the switch so a program update can be skipped when
 		    // unchanged and the log can show old and new values.
-		    status = _new_device.get_devValue(ISYInsteon.host);
+		    status = device.get_devValue(ISYInsteon.host);
 
 		    switch (e.Node.Category) {
 		    case (ISYCommon.node.insteon_type_t.TYPE_PROGRAM) :
@@ -37,16 +37,16 @@ namespace HSPI_ISYInsteon
 			// as 0.
 			if (e.Node.GetStatus(e.NodeCapability) != "") {
 			    try {
-				bytes = System.Int32.Parse(e.Node.GetStatus(e.NodeCapability));
+				new_value = System.Int32.Parse(e.Node.GetStatus(e.NodeCapability));
 			    } catch {
-				bytes = 0;
+				new_value = 0;
 			    }
 			    ISYCommon.isy_logger.Notice("Update " + e.Node.FullName + " to " + e.Node.ToString());
 			    // The device is written only when the parsed status differs from the stored value,
 			    // so repeated identical reports do not re-set it.
-			    if (status != bytes) {
-				ISYCommon.isy_logger.Debug("  Setting program status from " + status +" to " + bytes);
-				ISYInsteon.host.SetDeviceValueByRef(dev_ref,bytes,true);
+			    if (status != new_value) {
+				ISYCommon.isy_logger.Debug("  Setting program status from " + status +" to " + new_value);
+				ISYInsteon.host.SetDeviceValueByRef(dev_ref,new_value,true);
 			    } 
 			}
 			break;
@@ -80,8 +80,8 @@ namespace HSPI_ISYInsteon
 		    case (ISYCommon.node.insteon_type_t.TYPE_FLEX_MOD) :
 		    case (ISYCommon.node.insteon_type_t.TYPE_IMETER_SOLO) :
 		    case (ISYCommon.node.insteon_type_t.TYPE_ENERGY_MGMT) :
-			bytes = e.Node.Value(e.NodeCapability);
-			ISYInsteon.host.SetDeviceValueByRef(dev_ref,bytes,true);
+			new_value = e.Node.Value(e.NodeCapability);
+			ISYInsteon.host.SetDeviceValueByRef(dev_ref,new_value,true);
 			ISYInsteon.host.SetDeviceString(dev_ref,e.Node.ToString(e.NodeCapability),true);
 			break;
 		    case (ISYCommon.node.insteon_type_t.TYPE_MULTI_SENSOR) :
@@ -92,13 +92,13 @@ namespace HSPI_ISYInsteon
 			break;
 		    case (ISYCommon.node.insteon_type_t.TYPE_SECURITY) :
 			// Security nodes always read capability 0, not e.NodeCapability.
-			bytes = e.Node.NormalizedValue(0);
-			ISYInsteon.host.SetDeviceValueByRef(dev_ref,bytes,true);
+			new_value = e.Node.NormalizedValue(0);
+			ISYInsteon.host.SetDeviceValueByRef(dev_ref,new_value,true);
 			break;
 		    case (ISYCommon.node.insteon_type_t.TYPE_INTEGER_VARIABLE) :
 		    case (ISYCommon.node.insteon_type_t.TYPE_STATE_VARIABLE) :
-			bytes = e.Node.Value(e.NodeCapability);
-			ISYInsteon.host.SetDeviceValueByRef(dev_ref,bytes,true);
+			new_value = e.Node.Value(e.NodeCapability);
+			ISYInsteon.host.SetDeviceValueByRef(dev_ref,new_value,true);
 			break;
 		    default :
 			// Nodes of any other category are updated only when at least one of these capability
@@ -109,11 +109,11 @@ namespace HSPI_ISYInsteon
 			    (((ISYCommon.Capability.offset)caps & ISYCommon.Capability.offset.Responder) > 0) ||
 			    (((ISYCommon.Capability.offset)caps & ISYCommon.Capability.offset.Custom) > 0) ||
 			    (((ISYCommon.Capability.offset)caps & ISYCommon.Capability.offset.Cover) > 0)) {
-			    bytes = e.Node.NormalizedValue(0);
-			    ISYCommon.isy_logger.Debug("  Updating " + e.Node.Name + " from " + status + " to " + bytes);
-			    ISYInsteon.host.SetDeviceValueByRef(dev_ref,bytes,true);
+			    new_value = e.Node.NormalizedValue(0);
+			    ISYCommon.isy_logger.Debug("  Updating " + e.Node.Name + " from " + status + " to " + new_value);
+			    ISYInsteon.host.SetDeviceValueByRef(dev_ref,new_value,true);
 			    // Clear the value string so homeseer updates it
-			    ISYCommon.isy_logger.Debug("Set deviceString?  " + bytes);
+			    ISYCommon.isy_logger.Debug("Set deviceString?  " + new_value);
 			    // The empty string is written with false as the last argument, unlike the other
 			    // calls, which pass true.
 			    ISYInsteon.host.SetDeviceString(dev_ref,"",false);

@@ -399,9 +399,9 @@ namespace HSPI_ISYInsteon
                                 break;
                             case (node.insteon_type_t.TYPE_INTEGER_VARIABLE):
                             case (node.insteon_type_t.TYPE_STATE_VARIABLE):
-                                jqTextBox oi = new jqTextBox("Value" + u_id, "text", da.Level.ToString(), "Events", 3, true);
-                                oi.toolTip = "Enter the new value for the variable.";
-                                sb.Append("set to:" + oi.Build());
+                                jqTextBox ValueEntry = new jqTextBox("Value" + u_id, "text", da.Level.ToString(), "Events", 3, true);
+                                ValueEntry.toolTip = "Enter the new value for the variable.";
+                                sb.Append("set to:" + ValueEntry.Build());
                                 break;
                             case (node.insteon_type_t.TYPE_CLIMATE):
                                 CmdList.AddItem("Mode Off", "T_OFF", (da.Command == "T_OFF"));
@@ -420,9 +420,9 @@ namespace HSPI_ISYInsteon
                                 sb.Append("set:" + CmdList.Build());
                                 if ((da.Command == "T_SHEAT") || (da.Command == "T_SCOOL"))
                                 {
-                                    jqTextBox oo = new jqTextBox("Value" + u_id, "text", da.Level.ToString(), "Events", 3, true);
-                                    oo.toolTip = "Enter the setpoint value (in degrees)";
-                                    sb.Append("to" + oo.Build() + "&deg;");
+                                    jqTextBox SetpointEntry = new jqTextBox("Value" + u_id, "text", da.Level.ToString(), "Events", 3, true);
+                                    SetpointEntry.toolTip = "Enter the setpoint value (in degrees)";
+                                    sb.Append("to" + SetpointEntry.Build() + "&deg;");
                                 }
                                 break;
                             default:

@@ -398,10 +398,10 @@ namespace HSPI_ISYInsteon
                     {
                         isy_logger.Warning ( "X10 house code may be invalid: " + house_code);
                     }
-                    int x = int.Parse ( parts [ 2 ], System.Globalization.NumberStyles.AllowHexSpecifier);
+                    int unit_code = int.Parse ( parts [ 2 ], System.Globalization.NumberStyles.AllowHexSpecifier);
                     // The code is the house letter followed by the decimal unit, e.g. house 1 and
                     // unit "C" give "A12".
-                    code = new string ( Convert.ToChar ( house_code ) , 1 ) +x;
+                    code = new string ( Convert.ToChar ( house_code ) , 1 ) +unit_code;
                 }
                 catch
                 {
@@ -1342,24 +1342,24 @@ namespace HSPI_ISYInsteon
             string ip = "127.0.0.1";
             foreach (string argument in args)
             {
-                string[] idi;
+                string[] key_value;
                 // Arguments take the form key=value, e.g. "instance=Upstairs" or "log=debug". Keys
                 // are matched case-insensitively; unknown keys are ignored.
-                idi = argument.Split('=');
+                key_value = argument.Split('=');
 
-                switch (idi[0].ToLower())
+                switch (key_value[0].ToLower())
                 {
                     case "server":
-                        // A bare "server" with no "=" has no idi[1], and this case has no catch
+                        // A bare "server" with no "=" has no key_value[1], and this case has no catch
                         // around it.
-                        ip = idi[1];
+                        ip = key_value[1];
                         break;
                     case "instance":
                         try
                         {
-                            // A bare "instance" argument throws here on idi[1]; the catch falls
+                            // A bare "instance" argument throws here on key_value[1]; the catch falls
                             // back to the unnamed instance.
-                            INSTANCE_NAME = idi[1];
+                            INSTANCE_NAME = key_value[1];
                         }
                         catch
                         {
@@ -1372,23 +1372,23 @@ namespace HSPI_ISYInsteon
                         {
                             // Only these five level names are recognised. Any other value leaves
                             // the default INFO level unchanged.
-                            if (idi[1].Equals("error", StringComparison.CurrentCultureIgnoreCase))
+                            if (key_value[1].Equals("error", StringComparison.CurrentCultureIgnoreCase))
                             {
                                 initial_log_level = ISYCommon.LOG_LEVELS.ERROR;
                             }
-                            else if (idi[1].Equals("warning", StringComparison.CurrentCultureIgnoreCase))
+                            else if (key_value[1].Equals("warning", StringComparison.CurrentCultureIgnoreCase))
                             {
                                 initial_log_level = ISYCommon.LOG_LEVELS.WARNING;
                             }
-                            else if (idi[1].Equals("status", StringComparison.CurrentCultureIgnoreCase))
+                            else if (key_value[1].Equals("status", StringComparison.CurrentCultureIgnoreCase))
                             {
                                 initial_log_level = ISYCommon.LOG_LEVELS.STATUS;
                             }
-                            else if (idi[1].Equals("notice", StringComparison.CurrentCultureIgnoreCase))
+                            else if (key_value[1].Equals("notice", StringComparison.CurrentCultureIgnoreCase))
                             {
                                 initial_log_level = ISYCommon.LOG_LEVELS.NOTICE;
                             }
-                            else if (idi[1].Equals("debug", StringComparison.CurrentCultureIgnoreCase))
+                            else if (key_value[1].Equals("debug", StringComparison.CurrentCultureIgnoreCase))
                             {
                                 initial_log_level = ISYCommon.LOG_LEVELS.DEBUG;
                             }
@@ -2454,15 +2454,15 @@ namespace HSPI_ISYInsteon
                 // get CheckDeviceConfig with an empty list.
                 if (((thermostat_node)isy_node).Primary)
                 {
-                    thermostat_node This = ((thermostat_node)isy_node);
+                    thermostat_node thermostat = ((thermostat_node)isy_node);
                     DT.Device_API = DeviceTypeInfo_m.DeviceTypeInfo.eDeviceAPI.Thermostat;
 
                     // Capability 8 is read as the root device. If it exists it becomes the root
                     // before the switch, so child capabilities can link to it.
-                    if (This.GetID(8) > 0)
+                    if (thermostat.GetID((int)thermostat_node.THERMOSTAT_CAP.Root) > 0)
                     {
-                        DeviceClass info_dev = (DeviceClass)host.GetDeviceByRef(This.GetID(8));
-                        This.Root = info_dev.get_Ref(host);
+                        DeviceClass info_dev = (DeviceClass)host.GetDeviceByRef(thermostat.GetID((int)thermostat_node.THERMOSTAT_CAP.Root));
+                        thermostat.Root = info_dev.get_Ref(host);
                     }
                     else
                     {
@@ -2479,7 +2479,7 @@ namespace HSPI_ISYInsteon
                             dv.set_Relationship(host, Enums.eRelationship.Parent_Root);
                             dv.set_OLD_Values(host, "");
                             host.SetDeviceValueByRef(dv.get_Ref(host), 0, false);
-                            This.Root = dv.get_Ref(host);
+                            thermostat.Root = dv.get_Ref(host);
                             break;
 
                         case thermostat_node.THERMOSTAT_CAP.Mode:
@@ -2493,10 +2493,10 @@ namespace HSPI_ISYInsteon
                             config.Add(new ISYSVConfig(SVType.LIST, "Pgrm Heat", 6, ePairControlUse._ThermModeHeat, false));
                             config.Add(new ISYSVConfig(SVType.LIST, "Pgrm Cool", 7, ePairControlUse._ThermModeCool, false));
                             // Each child is linked both ways to the root. If the root has not been
-                            // created yet, these links point at whatever This.Root held before.
-                            dv.AssociatedDevice_Add(host, This.Root);
+                            // created yet, these links point at whatever thermostat.Root held before.
+                            dv.AssociatedDevice_Add(host, thermostat.Root);
                             dv.set_Relationship(host, Enums.eRelationship.Child);
-                            DeviceClass root_dev = (DeviceClass)host.GetDeviceByRef(This.Root);
+                            DeviceClass root_dev = (DeviceClass)host.GetDeviceByRef(thermostat.Root);
                             root_dev.AssociatedDevice_Add(host, dv.get_Ref(host));
                             break;
 
@@ -2511,9 +2511,9 @@ namespace HSPI_ISYInsteon
                             // the 0 to 100 range with a degree sign.
                             config.Add(new ISYSVConfig(ePairStatusControl.Control, Enums.CAPIControlType.TextBox_Number, "", 0, 99, true, 0, "@S@", true, ePairControlUse._CoolSetPoint, false));
                             config.Add(new ISYSVConfig(ePairStatusControl.Status, "", 0, 100, true, 0, "&deg", true, ePairControlUse.Not_Specified, false));
-                            dv.AssociatedDevice_Add(host, This.Root);
+                            dv.AssociatedDevice_Add(host, thermostat.Root);
                             dv.set_Relationship(host, Enums.eRelationship.Child);
-                            DeviceClass csp_root_dev = (DeviceClass)host.GetDeviceByRef(This.Root);
+                            DeviceClass csp_root_dev = (DeviceClass)host.GetDeviceByRef(thermostat.Root);
                             csp_root_dev.AssociatedDevice_Add(host, dv.get_Ref(host));
 
                             break;
@@ -2528,9 +2528,9 @@ namespace HSPI_ISYInsteon
                             config.Add(new ISYSVConfig(ePairStatusControl.Control, Enums.CAPIControlType.TextBox_Number, "", 0, 99, true, 0, "@S@", true, ePairControlUse._HeatSetPoint, false));
                             config.Add(new ISYSVConfig(ePairStatusControl.Status, "", 0, 100, true, 0, "&deg", true, ePairControlUse.Not_Specified, false));
 
-                            dv.AssociatedDevice_Add(host, This.Root);
+                            dv.AssociatedDevice_Add(host, thermostat.Root);
                             dv.set_Relationship(host, Enums.eRelationship.Child);
-                            DeviceClass hsp_root_dev = (DeviceClass)host.GetDeviceByRef(This.Root);
+                            DeviceClass hsp_root_dev = (DeviceClass)host.GetDeviceByRef(thermostat.Root);
                             hsp_root_dev.AssociatedDevice_Add(host, dv.get_Ref(host));
                             break;
 
@@ -2539,9 +2539,9 @@ namespace HSPI_ISYInsteon
                             config.Add(new ISYSVConfig(SVType.STATUS, "Off", 0, ePairControlUse.Not_Specified, false));
                             config.Add(new ISYSVConfig(SVType.STATUS, "<red>Heating</red>", 1, ePairControlUse.Not_Specified, false));
                             config.Add(new ISYSVConfig(SVType.STATUS, "<blue>Cooling</blue>", 2, ePairControlUse.Not_Specified, false));
-                            dv.AssociatedDevice_Add(host, This.Root);
+                            dv.AssociatedDevice_Add(host, thermostat.Root);
                             dv.set_Relationship(host, Enums.eRelationship.Child);
-                            DeviceClass call_root_dev = (DeviceClass)host.GetDeviceByRef(This.Root);
+                            DeviceClass call_root_dev = (DeviceClass)host.GetDeviceByRef(thermostat.Root);
                             call_root_dev.AssociatedDevice_Add(host, dv.get_Ref(host));
                             break;
 
@@ -2552,9 +2552,9 @@ namespace HSPI_ISYInsteon
                             config.Add(new ISYSVConfig(SVType.CONTROL_BUTTON, "Up", -8, false));
                             config.Add(new ISYSVConfig(SVType.CONTROL_BUTTON, "Down", -9, false));
                             config.Add(new ISYSVConfig(ePairStatusControl.Status, "", 0, 100, true, 0, "&deg", true, ePairControlUse.Not_Specified, false));
-                            dv.AssociatedDevice_Add(host, This.Root);
+                            dv.AssociatedDevice_Add(host, thermostat.Root);
                             dv.set_Relationship(host, Enums.eRelationship.Child);
-                            DeviceClass temp_root_dev = (DeviceClass)host.GetDeviceByRef(This.Root);
+                            DeviceClass temp_root_dev = (DeviceClass)host.GetDeviceByRef(thermostat.Root);
                             temp_root_dev.AssociatedDevice_Add(host, dv.get_Ref(host));
                             break;
 
@@ -2562,9 +2562,9 @@ namespace HSPI_ISYInsteon
                             DT.Device_Type = (int)DeviceTypeInfo_m.DeviceTypeInfo.eDeviceType_Thermostat.Fan_Mode_Set;
                             config.Add(new ISYSVConfig(SVType.CONTROL_BUTTON, "Auto", 0, ePairControlUse._ThermFanAuto, false));
                             config.Add(new ISYSVConfig(SVType.CONTROL_BUTTON, "On", 1, ePairControlUse._ThermFanOn, false));
-                            dv.AssociatedDevice_Add(host, This.Root);
+                            dv.AssociatedDevice_Add(host, thermostat.Root);
                             dv.set_Relationship(host, Enums.eRelationship.Child);
-                            DeviceClass fan_root_dev = (DeviceClass)host.GetDeviceByRef(This.Root);
+                            DeviceClass fan_root_dev = (DeviceClass)host.GetDeviceByRef(thermostat.Root);
                             fan_root_dev.AssociatedDevice_Add(host, dv.get_Ref(host));
                             break;
 
@@ -2572,9 +2572,9 @@ namespace HSPI_ISYInsteon
                             DT.Device_Type = (int)DeviceTypeInfo_m.DeviceTypeInfo.eDeviceType_Thermostat.Temperature;
                             DT.Device_SubType = 5;
                             config.Add(new ISYSVConfig(ePairStatusControl.Status, "", 0, 100, true, 0, "%", true, ePairControlUse.Not_Specified, false));
-                            dv.AssociatedDevice_Add(host, This.Root);
+                            dv.AssociatedDevice_Add(host, thermostat.Root);
                             dv.set_Relationship(host, Enums.eRelationship.Child);
-                            DeviceClass hum_root_dev = (DeviceClass)host.GetDeviceByRef(This.Root);
+                            DeviceClass hum_root_dev = (DeviceClass)host.GetDeviceByRef(thermostat.Root);
                             hum_root_dev.AssociatedDevice_Add(host, dv.get_Ref(host));
                             break;
 
@@ -2585,9 +2585,9 @@ namespace HSPI_ISYInsteon
                             config.Add(new ISYSVConfig(SVType.STATUS, "", 0, ePairControlUse.Not_Specified, false));
                             config.Add(new ISYSVConfig(SVType.STATUS, "Celsius", 1, ePairControlUse.Not_Specified, false));
                             config.Add(new ISYSVConfig(SVType.STATUS, "Fahrenheit", 2, ePairControlUse.Not_Specified, false));
-                            dv.AssociatedDevice_Add(host, This.Root);
+                            dv.AssociatedDevice_Add(host, thermostat.Root);
                             dv.set_Relationship(host, Enums.eRelationship.Child);
-                            DeviceClass unit_root_dev = (DeviceClass)host.GetDeviceByRef(This.Root);
+                            DeviceClass unit_root_dev = (DeviceClass)host.GetDeviceByRef(thermostat.Root);
                             unit_root_dev.AssociatedDevice_Add(host, dv.get_Ref(host));
                             break;
                     }

@@ -418,7 +418,7 @@ namespace HSPI_ISYInsteon
         /// <summary>
         /// As with message filters, the field is written and the argument is ignored.
         /// </summary>
-        internal void SaveTraceFunctions(Dictionary<string, bool> filters)
+        internal void SaveTraceFunctions(Dictionary<string, bool> functions)
         {
             BinaryFormatter formatter = new BinaryFormatter();
             FileInfo file = new FileInfo("Data/ISYInsteon/tracing.db");

@@ -275,12 +275,12 @@ namespace ISYCommon
             byte[] msg = new byte[512];
             bool shookhands = false;
             int count = 0;
-            int CONNECTION_ATTEMPTS = 0;
+            int attempts = 0;
             
             while (Started)
             {
-                isy_logger.Warning("Attempt to start already active WebSocket connection " + CONNECTION_ATTEMPTS);
-                if (CONNECTION_ATTEMPTS++ > 10)
+                isy_logger.Warning("Attempt to start already active WebSocket connection " + attempts);
+                if (attempts++ > 10)
                 {
                     isy_logger.Error("Giving up after 10 attempts.");
                     return;

@@ -950,76 +950,76 @@ namespace ISYCommon
 
         private void CreateDummyNodes(int nodemap)
         {
-            node of;
+            node dummy;
 
             // Only one dummy node is created per call, checked in priority order 0x01, 0x02, 0x04.
             // For example, nodemap 0x03 creates only the thermostat.
             if ((nodemap & 0x01) == 0x01) // dummy Thermostat
             {
                 isy_logger.WriteEntry("Creating dummy thermostat node FF FF 01");
-                of = node.NewNode(m_name_parse_delim, 0, "5.0.0.0", "FF FF 01 1");
-                of.Address = "FF FF 01 1";
-                of.Flag = (short)node.node_type_t.THERMOSTAT;
-                of.Name = "DUMMY:Dummy Thermostat";
-                of.ElkID = "";
-                of.Type = "5.0.0.0";
+                dummy = node.NewNode(m_name_parse_delim, 0, "5.0.0.0", "FF FF 01 1");
+                dummy.Address = "FF FF 01 1";
+                dummy.Flag = (short)node.node_type_t.THERMOSTAT;
+                dummy.Name = "DUMMY:Dummy Thermostat";
+                dummy.ElkID = "";
+                dummy.Type = "5.0.0.0";
 
-                of.SetStatus((int)node.insteon_property_t.TEMPERATURE, "142");
+                dummy.SetStatus((int)node.insteon_property_t.TEMPERATURE, "142");
 
-                of.ThermostatMode = (int)node.thermostat_mode_t.TM_AUTO; // Auto
-                of.Thermostat.CoolSetPoint = 138.0;
-                of.Thermostat.HeatSetPoint = 158.0;
-                of.FanMode = (int)node.fan_mode_t.FM_AUTO; // Auto
-                of.Humidity = 25;
+                dummy.ThermostatMode = (int)node.thermostat_mode_t.TM_AUTO; // Auto
+                dummy.Thermostat.CoolSetPoint = 138.0;
+                dummy.Thermostat.HeatSetPoint = 158.0;
+                dummy.FanMode = (int)node.fan_mode_t.FM_AUTO; // Auto
+                dummy.Humidity = 25;
 
-                of.Configured = true;
-                of.Enabled = EnableDefault;
+                dummy.Configured = true;
+                dummy.Enabled = EnableDefault;
 
                 // This adds to isy_node without taking nodelist_in_use, so it must not run while
                 // other threads use the list.
-                isy_node.Add(of);
+                isy_node.Add(dummy);
             }
 
             else if ((nodemap & 0x02) == 0x02) // dummy iMeterSolo
             {
                 isy_logger.WriteEntry("Creating dummy iMeterSolo node FF FF 02");
-                of = node.NewNode(m_name_parse_delim, 0, "9.7.0.0", "FF FF 02 1");
-                of.Address = "FF FF 02 1";
-                of.Flag = (short)node.node_type_t.APPLIANCE;
-                of.Name = "DUMMY:Dummy iMeter";
-                of.ElkID = "";
-                of.Type = "9.7.0.0";
-                of.Status = "1000";
-                of.Configured = true;
-                of.Enabled = EnableDefault;
+                dummy = node.NewNode(m_name_parse_delim, 0, "9.7.0.0", "FF FF 02 1");
+                dummy.Address = "FF FF 02 1";
+                dummy.Flag = (short)node.node_type_t.APPLIANCE;
+                dummy.Name = "DUMMY:Dummy iMeter";
+                dummy.ElkID = "";
+                dummy.Type = "9.7.0.0";
+                dummy.Status = "1000";
+                dummy.Configured = true;
+                dummy.Enabled = EnableDefault;
 
-                isy_node.Add(of);
+                isy_node.Add(dummy);
             }
             else if ((nodemap & 0x04) == 0x04) // zwave thermostat
             {
                 isy_logger.WriteEntry("Creating dummy zwave thermostat node");
-                of = node.NewNode(m_name_parse_delim, (short)node.isy_family_t.ZWAVE, "4.8.8.0", "ZW024_1");
-                of.Address = "ZW024_1";
-                of.ZCategory = (int)node.zwave_category_t.ZG_THERMOSTAT;
-                of.Flag = (short)node.node_type_t.APPLIANCE;
-                of.Name = "Dummy Z-Wave Thermostat";
-                of.ElkID = "";
-                of.Type = "4.8.8.0";
+                dummy = node.NewNode(m_name_parse_delim, (short)node.isy_family_t.ZWAVE, "4.8.8.0", "ZW024_1");
+                dummy.Address = "ZW024_1";
+                dummy.ZCategory = (int)node.zwave_category_t.ZG_THERMOSTAT;
+                dummy.Flag = (short)node.node_type_t.APPLIANCE;
+                dummy.Name = "Dummy Z-Wave Thermostat";
+                dummy.ElkID = "";
+                dummy.Type = "4.8.8.0";
 
-                of.SetStatus((int)node.zwave_property_t.ZW_CLISPT, "71");
+                dummy.SetStatus((int)node.zwave_property_t.ZW_CLISPT, "71");
 
-                of.ThermostatMode = (int)node.thermostat_mode_t.TM_AUTO;
-                of.Thermostat.CoolSetPoint = 72.0f;
-                of.Thermostat.HeatSetPoint = 80.0f;
-                of.FanMode = (int)node.fan_mode_t.FM_AUTO;
-                of.Humidity = 25;
-                of.Thermostat.Primary = true;
+                dummy.ThermostatMode = (int)node.thermostat_mode_t.TM_AUTO;
+                dummy.Thermostat.CoolSetPoint = 72.0f;
+                dummy.Thermostat.HeatSetPoint = 80.0f;
+                dummy.FanMode = (int)node.fan_mode_t.FM_AUTO;
+                dummy.Humidity = 25;
+                dummy.Thermostat.Primary = true;
 
-                of.Configured = true;
-                of.Enabled = EnableDefault;
-                of.Empty = false;
+                dummy.Configured = true;
+                dummy.Enabled = EnableDefault;
+                dummy.Empty = false;
 
-                isy_node.Add(of);
+                isy_node.Add(dummy);
             }
         }
 

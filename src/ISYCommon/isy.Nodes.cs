@@ -395,11 +395,11 @@ namespace ISYCommon
             // -- Gather State variable and Integer variable lists
             isy_logger.WriteEntry("Syncing ISY Variables.");
             ArrayList vl;
-            Dictionary<string, string> whatever = RESTQueryVariableNames("1");
+            Dictionary<string, string> variable_names = RESTQueryVariableNames("1");
             Dictionary<string, variable_info> variables = new Dictionary<string, variable_info>();
-            if (whatever.Count > 0)
+            if (variable_names.Count > 0)
             {
-                vl = RESTQueryVariables("1", whatever);
+                vl = RESTQueryVariables("1", variable_names);
                 foreach (variable_info v in vl)
                 {
                     // The key has the same form as a variable node's address: type "1" with id "5"
@@ -408,10 +408,10 @@ namespace ISYCommon
                     variables.Add("VAR_" + v.type + "_" + v.id, v);
                 }
             }
-            whatever = RESTQueryVariableNames("2");
-            if (whatever.Count > 0)
+            variable_names = RESTQueryVariableNames("2");
+            if (variable_names.Count > 0)
             {
-                vl = RESTQueryVariables("2", whatever);
+                vl = RESTQueryVariables("2", variable_names);
                 foreach (variable_info v in vl)
                 {
                     variables.Add("VAR_" + v.type + "_" + v.id, v);
@@ -577,8 +577,8 @@ namespace ISYCommon
                             // the loop keeps listening.
                             if (l > 0)
                             {
-                                string indx = received.Substring(l + 9);
-                                URL = indx.Split('\r')[0];
+                                string location = received.Substring(l + 9);
+                                URL = location.Split('\r')[0];
                             }
                         }
                     }

@@ -73,7 +73,7 @@ namespace ISYCommon
         private string m_node_cfg_url; //Unknown
         private string m_presentation_url; //URL of the ISY presentation portal page. Typically http://x.x.x.x/portal where x.x.x.x is the IP v4 address.
         private string m_authorization;  //Authorization string created from username and password. Used to log into ISY.
-        private string m_ip_address;     //IPv4 address of the ISY.  Determined from the XML_t description block returned from the initial discovery process.
+        private string m_ip_address;     //IPv4 address of the ISY.  Determined from the UPnP device description returned from the initial discovery process.
         private string m_description_url;  //URL of the UPNP device description XML file. Typically http://x.x.x.x/desc where x.x.x.x is the IP v4 address.
         private int m_connection = 0;    //Flag indicating the connection state 1 = ISY communication active.
         private bool m_enabled_default = false;  //Flag indicating whether device will be automatically enabled ofter initial discovery.

@@ -970,11 +970,11 @@ namespace ISYCommon
 
             if( xml.InnerXml != "" )
             {
-                XmlNodeList prgm_list;
+                XmlNodeList status_fields;
                 XmlNodeList nodes = xml.SelectNodes("//status");
                 string ad = "";
                 string st = "";
-                bool filter_out = false;
+                bool apply_status = false;
 
                 isy_logger.WriteEntry( "prog_list has " + nodes.Count.ToString() + " nodes" );
 
@@ -984,9 +984,9 @@ namespace ISYCommon
                     {
                         ad = "";
                         st = "";
-                        filter_out = false;
-                        prgm_list = n.ChildNodes;
-                        foreach( XmlNode node in prgm_list )
+                        apply_status = false;
+                        status_fields = n.ChildNodes;
+                        foreach( XmlNode node in status_fields )
                         {
                             if( node.Name == "id" )
                             {
@@ -1001,23 +1001,22 @@ namespace ISYCommon
                             }
                             else if( node.Name == "r" )
                             {
-                                filter_out = true;
+                                apply_status = true;
                             }
                             else if( node.Name == "f" )
                             {
-                                filter_out = true;
+                                apply_status = true;
                             }
                             else if( node.Name == "nsr" )
                             {
                                 if( node.InnerXml != "" )
-                                    filter_out = true;
+                                    apply_status = true;
                             }
                         }
 
-                        // The flag name reads inverted. Status is applied only when an r or f
-                        // element, or a non-empty nsr element, was present. Entries without them
-                        // only log "should be filtered".
-                        if( filter_out )
+                        // Status is applied only when an r or f element, or a non-empty nsr element,
+                        // was present. Entries without them only log "should be filtered".
+                        if( apply_status )
                         {
                             node n_node = FindNode( "P" + ad );
                             // FindNode is checked through an empty Name here, while
@@ -1158,18 +1157,18 @@ namespace ISYCommon
                 }
             }
 
-            foreach (program_info pair in new_keys.Values)
+            foreach (program_info program in new_keys.Values)
             {
-                if( !pair.Checked )
+                if( !program.Checked )
                 {
                     //new program
-                    string key = pair.Address;
+                    string key = program.Address;
 
                     n = new node( m_name_parse_delim );
-                    n.Address = key;
-                    n.Name = pair.Name;
-                    n.Folder = pair.Folder;
-                    n.ParentFolder = pair.ParentFolder;
+                    n.Address = program.Address;
+                    n.Name = program.Name;
+                    n.Folder = program.Folder;
+                    n.ParentFolder = program.ParentFolder;
                     n.Key = new_key;
                     n.Type = "100.0.0.0";
                     n.Status = "31";
