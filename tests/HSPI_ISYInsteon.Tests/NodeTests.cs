@@ -4,7 +4,7 @@ using Xunit;
 
 namespace HSPI_ISYInsteon.Tests
 {
-    /// <summary>The node model the jobs rest on: category, class and value rules.</summary>
+    /// <summary>The node model the plug-in rests on: category, class and value rules.</summary>
     public class NodeTests
     {
         private static node Node(string type, string address, int flag = 128, short family = 0)
