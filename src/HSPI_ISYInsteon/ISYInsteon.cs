@@ -1404,7 +1404,7 @@ namespace HSPI_ISYInsteon
             // create trace list
             int index = 0;
             //OPTIONS
-            for (mFunctionList functions = mFunctionList.GetOption; (int)functions < 74; functions++)
+            for (mFunctionList functions = mFunctionList.GetOption; functions < mFunctionList.LAST; functions++)
             {
 
 				isy_logger.FunctionList.Add(functions.ToString(), new ISYCommon.traceinfo(false, index));	

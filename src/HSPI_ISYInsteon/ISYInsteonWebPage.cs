@@ -552,7 +552,7 @@ namespace HSPI_ISYInsteon
                 stb.Append("<tr><td>ISY:</td><td>" + HSPI.m_isy_info.Description + "</td></tr>");
                 stb.Append("<tr><td>ISY Firmware:</td><td>" + HSPI.m_isy_info.ModelNumber + "</td></tr>");
                 stb.Append("<tr><td>ISY Time:</td><td>" + HSPI.m_isy_info.ISYTime.ToString() + "</td></tr>");
-                if (HSPI.m_isy_info.CurrentConnectionStatus < 5)
+                if (HSPI.m_isy_info.CurrentConnectionStatus < (int)isy.CONNECTION_STATUS.CONNECTED_DONE_INIT)
                 {
                     stb.Append("<tr><td colspan='2'>ISY Insteon Initialization in progress...</td></tr>");
                     stb.Append("</table>");

@@ -62,13 +62,12 @@ namespace ISYCommon
                 public ClimateEvent(isy parent, string act, XmlNode info)
                 {
                     i = parent;
-                    int irap_w = 21020;
                     try
                     {
-                        // The weather node always lives at the fixed address built from irap_w. If
+                        // The weather node always lives at the fixed address WEATHER_MODULE. If
                         // that node is missing, capability is set to 0, which blocks both the node
                         // write in UpdateNode and the trigger in RaiseTriggers.
-                        theNode = parent.FindNode(irap_w.ToString());
+                        theNode = parent.FindNode(node.WEATHER_MODULE);
                         if (theNode.Empty)
                         {
                             isy_logger.WriteEntry(isy.isyEvent.ERROR, "Weather module not installed.");

@@ -123,10 +123,10 @@ namespace ISYCommon
                     case node.insteon_type_t.TYPE_CLIMATE:
                         switch (command)
                         {
-                            case ControlTypes.CLIMD: if (n.Value(4).ToString() == status) bRet = true; else isy_logger.WriteEntry(DEBUG1, "Comparing mode: " + status + " with " + n.Value(4).ToString()); break;
-                            case ControlTypes.CLIFS: if (n.Value(6).ToString() == status) bRet = true; else isy_logger.WriteEntry(DEBUG1, "Comparing fan mode: " + status + " with " + n.Value(6).ToString()); break;
-                            case ControlTypes.CLISPH: if (n.Value(2).ToString() == status) bRet = true; else isy_logger.WriteEntry(DEBUG1, "Comparing heatsp: " + status + " with " + n.Value(2).ToString()); break;
-                            case ControlTypes.CLISPC: if (n.Value(3).ToString() == status) bRet = true; else isy_logger.WriteEntry(DEBUG1, "Comparing coolsp: " + status + " with " + n.Value(3).ToString()); break;
+                            case ControlTypes.CLIMD: if (n.Value((int)thermostat_node.THERMOSTAT_CAP.Mode).ToString() == status) bRet = true; else isy_logger.WriteEntry(DEBUG1, "Comparing mode: " + status + " with " + n.Value((int)thermostat_node.THERMOSTAT_CAP.Mode).ToString()); break;
+                            case ControlTypes.CLIFS: if (n.Value((int)thermostat_node.THERMOSTAT_CAP.Fan).ToString() == status) bRet = true; else isy_logger.WriteEntry(DEBUG1, "Comparing fan mode: " + status + " with " + n.Value((int)thermostat_node.THERMOSTAT_CAP.Fan).ToString()); break;
+                            case ControlTypes.CLISPH: if (n.Value((int)thermostat_node.THERMOSTAT_CAP.HeatSetpoint).ToString() == status) bRet = true; else isy_logger.WriteEntry(DEBUG1, "Comparing heatsp: " + status + " with " + n.Value((int)thermostat_node.THERMOSTAT_CAP.HeatSetpoint).ToString()); break;
+                            case ControlTypes.CLISPC: if (n.Value((int)thermostat_node.THERMOSTAT_CAP.CoolSetpoint).ToString() == status) bRet = true; else isy_logger.WriteEntry(DEBUG1, "Comparing coolsp: " + status + " with " + n.Value((int)thermostat_node.THERMOSTAT_CAP.CoolSetpoint).ToString()); break;
                         }
                         break;
                     // These two categories always report a mismatch; their status is never

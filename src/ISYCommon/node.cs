@@ -156,7 +156,7 @@ namespace ISYCommon
         /// <summary>
         /// Address of the weather module node; weather events look it up there.
         /// </summary>
-        private const string WEATHER_MODULE = "21020";
+        internal const string WEATHER_MODULE = "21020";
 
         private string address = "";
         private string type = "";
