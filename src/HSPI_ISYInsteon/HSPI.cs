@@ -186,8 +186,7 @@ namespace HSPI_ISYInsteon
                     object ndata = binForm.Deserialize(memStream);
                     if (ndata is ISYDeviceConfig)
                     {
-                        ISYDeviceConfig new_data = (ISYDeviceConfig)ndata;
-                        return new_data;
+                        return (ISYDeviceConfig)ndata;
                     }
                     else
                         return new ISYDeviceConfig();
@@ -698,8 +697,7 @@ namespace HSPI_ISYInsteon
                     isy_logger.Debug("  Action UID = " + thisdata.ActionUID.ToString());
                     isy_logger.Debug("  Action CMD = " + thisdata.Command);
                     isy_logger.Debug("  Action ADR = " + thisdata.DevAddress);
-                    ISYAction new_act = (ISYAction)objData;
-                    return new_act;
+                    return thisdata;
                 
                 }
                 else
@@ -1210,9 +1208,9 @@ namespace HSPI_ISYInsteon
                     {
                         TriggerUtils.TriggerChangeInfo tc = new TriggerUtils.TriggerChangeInfo();
                         tc.type = el_type;
-                        tc.ref_num = (int)parms[3];
-                        tc.dac = (int)parms[4];
-                        tc.reason = parms[5].ToString();
+                        tc.ref_num = ref_num;
+                        tc.dac = dac;
+                        tc.reason = args;
                         Thread thr = new Thread(new ParameterizedThreadStart(TriggerUtils.TriggerChange));
                         thr.IsBackground = true;
                         thr.Name = "ISY Trigger Change Hanndler";
@@ -1436,8 +1434,8 @@ namespace HSPI_ISYInsteon
             node[] nodes = m_isy_info.GetNodes(node.insteon_type_t.TYPE_ENERGY_MOD, false);
             if (nodes.Length > 0)
             {
-                status.Add("Base Price","$" + ((double)(nodes[0].ElectricMeter.BasePrice)/100.0).ToString("#.##"));
-                status.Add("Price", "$" + ((double)(nodes[0].ElectricMeter.CurrentPrice) / 100.0).ToString("#.##"));
+                status.Add("Base Price","$" + (nodes[0].ElectricMeter.BasePrice/100.0).ToString("#.##"));
+                status.Add("Price", "$" + (nodes[0].ElectricMeter.CurrentPrice / 100.0).ToString("#.##"));
                 for (int i = 1; i < 8; i++)
                 {
 
@@ -1708,7 +1706,7 @@ namespace HSPI_ISYInsteon
             b.Append("<br><br>");
             b.Append("<table>");
             b.Append("<tr><th>Scene Member</th><th>On Level</th><th>Ramp Rate</th></tr>");
-            SceneProfile[] profile = (SceneProfile[]) m_isy_info.GetSceneProfiles(n.Address, "none");
+            SceneProfile[] profile = m_isy_info.GetSceneProfiles(n.Address, "none");
             if (profile != null)
             {
                 foreach (SceneProfile scn in profile)

@@ -184,8 +184,7 @@ namespace ISYCommon
             switch (i)
             {
                 case isy_power_cap_t.ISY_POWER_CPW:
-                    double tv = t_data[i].AsDouble;
-                    return tv.ToString("N00") + " W";
+                    return t_data[i].AsDouble.ToString("N00") + " W";
                 case isy_power_cap_t.ISY_POWER_TPW:
                     return (t_data[i].AsDouble / 3600.0).ToString("N02") + " kW-h";
             }

@@ -1342,15 +1342,15 @@ namespace ISYCommon
                                 break;
                             case 3: //  Bulk trigger for channel data:
                                 theNode.ElectricMeter.SetUtilization(ch_num, utilization, u_units);
-                                tea[0] = new triggerEventArgs(ISY_TRIGGERS.ISY_ENERGY, theNode.Address, "utilization", utilization.ToString(), theNode,channel.ToString());
+                                tea[0] = new triggerEventArgs(ISY_TRIGGERS.ISY_ENERGY, theNode.Address, "utilization", utilization.ToString(), theNode,channel);
                                 theNode.ElectricMeter.SetTotal(ch_num, total, t_units);
-                                tea[1] = new triggerEventArgs(ISY_TRIGGERS.ISY_ENERGY, theNode.Address, "total", total.ToString(), theNode, channel.ToString());                               
+                                tea[1] = new triggerEventArgs(ISY_TRIGGERS.ISY_ENERGY, theNode.Address, "total", total.ToString(), theNode, channel);                               
                                 theNode.ElectricMeter.SetPolarized(ch_num, polarized, p_units);
-                                tea[2] = new triggerEventArgs(ISY_TRIGGERS.ISY_ENERGY, theNode.Address, "polarized", polarized.ToString(), theNode, channel.ToString());
+                                tea[2] = new triggerEventArgs(ISY_TRIGGERS.ISY_ENERGY, theNode.Address, "polarized", polarized.ToString(), theNode, channel);
                                 theNode.ElectricMeter.SetVoltage(ch_num, voltage, v_units);
-                                tea[3] = new triggerEventArgs(ISY_TRIGGERS.ISY_ENERGY, theNode.Address, "voltage", voltage.ToString(), theNode, channel.ToString());
+                                tea[3] = new triggerEventArgs(ISY_TRIGGERS.ISY_ENERGY, theNode.Address, "voltage", voltage.ToString(), theNode, channel);
                                 theNode.ElectricMeter.SetCurrent(ch_num, current, c_units);
-                                tea[4] = new triggerEventArgs(ISY_TRIGGERS.ISY_ENERGY, theNode.Address, "current", current.ToString(), theNode, channel.ToString());
+                                tea[4] = new triggerEventArgs(ISY_TRIGGERS.ISY_ENERGY, theNode.Address, "current", current.ToString(), theNode, channel);
                                 break;
                             case 4:
                                 if (capability == 1) // 1 == Number of Monitor channels

@@ -713,7 +713,6 @@ namespace ISYCommon
         {
             Feature[] p;
             node n;
-            Exception exc;
 
             // ISY-C-2 platforms skip module discovery entirely, so no module nodes are added, not
             // even the FLEX fallback.
@@ -728,8 +727,7 @@ namespace ISYCommon
             }
             catch (Exception e)
             {
-                exc = e;
-                isy_logger.WriteEntry("ISY module configuration feature query failed. " + exc.Message);
+                isy_logger.WriteEntry("ISY module configuration feature query failed. " + e.Message);
                 return;
             }
 
@@ -741,27 +739,24 @@ namespace ISYCommon
             }
             catch (Exception e)
             {
-                exc = e;
                 isy_logger.WriteEntry( ERROR, "ISY module configuration query failed." );
-                isy_logger.WriteEntry( DEBUG1, "\t " + exc.Message);
+                isy_logger.WriteEntry( DEBUG1, "\t " + e.Message);
                 return;
             }
 
             if (p.Length > 0)
             {
-                int x;
-
                 isy_logger.WriteEntry( "Modules installed on ISY:" );
 
                 foreach (Feature f in p)
                 {
                     if (f.isInstalled)
                     {
-                        n = node.NewNode('\0', 0, "", ((int)f.id).ToString());
+                        n = node.NewNode('\0', 0, "", f.id.ToString());
                         n.Name = f.desc;
                         // The feature id becomes the node address, for example 21020 becomes
                         // "21020". Unsupported ids are logged and never added.
-                        n.Address = ((int)f.id).ToString();
+                        n.Address = f.id.ToString();
                         n.ParentFolder = "ISY";
                         n.Location2 = "ISY";
                         n.Folder = "Module";
@@ -770,7 +765,7 @@ namespace ISYCommon
 
                         isy_logger.WriteEntry( "  + " + n.Address + "  " + n.Name);
 
-                        switch ((int)f.id)
+                        switch (f.id)
                         {
                             case 21010:
                                 n.Type = "500.6.0.0";
@@ -858,10 +853,9 @@ namespace ISYCommon
                 if (!m_flex_module)
                 // no Flex module reported, so add one here
                 {
-                    x = 21010;
                     n = new node();
                     n.Name = "FLEX Your Power";
-                    n.Address = x.ToString();
+                    n.Address = "21010";
                     n.Enabled = EnableDefault;
                     n.Type = "500.6.0.0";
                     isy_logger.WriteEntry(NOTICE, "Adding FLEX Your Power Module");

@@ -816,7 +816,7 @@ namespace ISYCommon
         {
             // Converts a 0-255 device level to a rounded percent; 0.39215686 is 100/255, so 255
             // gives 100 and 128 gives 50 (50.196 rounded).
-            return (int)System.Math.Round((double)level * (double)0.39215686);
+            return (int)System.Math.Round((double)level * 0.39215686);
         }
         internal int Percent2Level(int percent)
         {
@@ -829,7 +829,7 @@ namespace ISYCommon
             // Throws FormatException on a non-numeric level; the result always carries a trailing
             // "%" sign, e.g. "255" becomes "100%".
             int percent = int.Parse(level);
-            percent = (int)System.Math.Round((double)percent * (double)0.39215686);
+            percent = (int)System.Math.Round((double)percent * 0.39215686);
             return percent.ToString() + "%";
         }
 

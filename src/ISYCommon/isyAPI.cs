@@ -419,10 +419,10 @@ namespace ISYCommon
                 {
                     // Hashtable.Add throws on a duplicate folder id. This is not caught here, so
                     // it reaches the caller.
-                    folders.Add( node.Attributes["id"].Value.ToString(), node.SelectSingleNode( "name" ).InnerText );
+                    folders.Add( node.Attributes["id"].Value, node.SelectSingleNode( "name" ).InnerText );
                     if( GetAttribute( node, "parentId" ) != "" )
                     {
-                        reference.Add( node.Attributes["id"].Value.ToString(), node.Attributes["parentId"].Value.ToString() );
+                        reference.Add( node.Attributes["id"].Value, node.Attributes["parentId"].Value );
                     }
                 }
             }
@@ -1162,8 +1162,6 @@ namespace ISYCommon
                 if( !program.Checked )
                 {
                     //new program
-                    string key = program.Address;
-
                     n = new node( m_name_parse_delim );
                     n.Address = program.Address;
                     n.Name = program.Name;
@@ -1228,8 +1226,7 @@ namespace ISYCommon
         {
             // The index is not range-checked here. A value outside m_filtered throws
             // IndexOutOfRangeException.
-            bool tmp = m_filtered[(int)index];
-            return( tmp );
+            return m_filtered[(int)index];
         }
 
         internal void FilterEventMessages( EventTypes index, bool val)
