@@ -267,20 +267,20 @@ namespace ISYCommon
 
     private TcpClient connect()
     {
-      int max_time = 0;
+      int attempts = 0;
       client = new TcpClient();
 
       while ( m_stopping == false )
       {
         // After five failed attempts listeners are told of the error and the loop waits five
         // minutes before the count starts again.
-        if ( max_time++ == 5 )
+        if ( attempts++ == 5 )
         {
           if ( comm_error != null )
             comm_error( this );
           isy_logger.WriteEntry( ERROR, "ISY Network Communication: Multiple connection failures. Retry in 5 minutes." );
           Thread.Sleep( 5 * 60 * 1000 );
-          max_time = 0;
+          attempts = 0;
         }
 
         try

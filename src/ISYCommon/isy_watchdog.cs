@@ -81,7 +81,7 @@ namespace ISYCommon
 		private void watchdog()
 		{
 			// One timeout notice is built once and reused for every timeout raised.
-			isy.isyEvent me = new isy.isyEvent( m_isy, isy.EventTypes.WATCHDOG_TIMEDOUT, 0, 0, 0 );
+			isy.isyEvent timeout_notice = new isy.isyEvent( m_isy, isy.EventTypes.WATCHDOG_TIMEDOUT, 0, 0, 0 );
 			isy_logger.WriteEntry( STATUS, "Watchdog thread started for " + (m_timeout / 1000) + " seconds." );
 			m_ready = true;
 			while ( m_stopping == false )
@@ -94,7 +94,7 @@ namespace ISYCommon
 					{
 						NotificationEvent handler = timeout_event;
 						if ( handler != null )
-							handler( this, new isyEventArgs( me ) );
+							handler( this, new isyEventArgs( timeout_notice ) );
 						// Reset network subscription 
 						m_isy.SubscribeEvent.Set();
 					}

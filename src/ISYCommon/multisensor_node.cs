@@ -55,15 +55,15 @@ namespace ISYCommon
 
         //////////////////////////////////////////////////////////////////////////////////////////
         //  constructors
-        internal multisensor_node(int type)
+        internal multisensor_node(int family)
         {
-            // Only types 4 and 1 are set up. Any other type leaves ci null and t_data empty, so
-            // every slot lookup then throws.
-            switch (type)
+            // Only the Z-Wave and INSTEON families are set up. Any other family leaves ci null and
+            // t_data empty, so every slot lookup then throws.
+            switch (family)
             {
-                case 4:
+                case (int)isy_family_t.ZWAVE:
                     {
-                        // Type 4 has no motion reading; its values start at zero.
+                        // The Z-Wave sensor has no motion reading; its values start at zero.
                         this.t_data.Add(MULTISENSOR_CAP.BatteryLevel, new multisensorvalues(0));
                         this.t_data.Add(MULTISENSOR_CAP.Humidity,     new multisensorvalues(0));
                         this.t_data.Add(MULTISENSOR_CAP.Lumans,       new multisensorvalues(0));
@@ -86,8 +86,8 @@ namespace ISYCommon
                         this.LumanMax = 100000;
                     }
                     break;
-                // Type 1 has motion but no humidity or UV.
-                case 1:
+                // The INSTEON sensor has motion but no humidity or UV.
+                case (int)isy_family_t.INSTEON:
                     {
                         this.t_data.Add(MULTISENSOR_CAP.BatteryLevel,   new multisensorvalues(0));
                         this.t_data.Add(MULTISENSOR_CAP.Lumans,         new multisensorvalues(0));

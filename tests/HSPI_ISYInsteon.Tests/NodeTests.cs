@@ -86,7 +86,7 @@ namespace HSPI_ISYInsteon.Tests
             Assert.Equal(15, weather.Value((int)weather_node.WEATHER.WindDirection));
 
             // Slot 1 of this multi-sensor is its humidity.
-            node sensor = new multisensor_node(4);
+            node sensor = new multisensor_node((int)node.isy_family_t.ZWAVE);
             sensor.SetStatus(1, "45.6");
             Assert.Equal(46, sensor.Value(1));
         }
