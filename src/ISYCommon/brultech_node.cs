@@ -184,7 +184,7 @@ namespace ISYCommon
                 case isy_power_cap_t.ISY_POWER_TPW:
                     // The stored total is divided by 3600 before printing: 7200 is shown as "2.00
                     // kW-h".
-                    return (((double)t_data[cap].AsDouble / 3600.0).ToString("N02") + " kW-h");
+                    return ((t_data[cap].AsDouble / 3600.0).ToString("N02") + " kW-h");
                 case isy_power_cap_t.ISY_POWER_PPW:
                     return (t_data[cap].AsDouble.ToString("N02") + " W (polarized)");
                 case isy_power_cap_t.ISY_POWER_CC:

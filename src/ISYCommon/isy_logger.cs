@@ -172,7 +172,7 @@ namespace ISYCommon
 
 		public static void WriteEntry (string msg)
 		{
-			WriteEntry(0, msg);
+			WriteEntry(IL_INFO, msg);
 		}
 
 

@@ -106,7 +106,7 @@ namespace ISYCommon
 				}
 				catch ( ThreadAbortException e )
 				{
-					isy_logger.WriteEntry( DEBUG1, "Watchdog: Caught abort: " + e.Message.ToString() );
+					isy_logger.WriteEntry( DEBUG1, "Watchdog: Caught abort: " + e.Message );
 				}
 			}
 			m_ready = false;

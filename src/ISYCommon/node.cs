@@ -696,21 +696,21 @@ namespace ISYCommon
 
             switch (level)
             {
-                case -1:  cmd = "TOGGLE"; break;
-                case -2:  cmd = "RUNTHEN"; break;
-                case -3:  cmd = "RUNELSE"; break;
-                case -4:  cmd = "QUERY"; break;
-                case -5:  cmd = "RESET"; break;
-                case -6:  cmd = "BRT"; break;
-                case -7:  cmd = "DIM"; break;
-                case -10:
+                case (int)BUTTON_ID.TOGGLE: cmd = "TOGGLE"; break;
+                case (int)BUTTON_ID.THEN: cmd = "RUNTHEN"; break;
+                case (int)BUTTON_ID.ELSE: cmd = "RUNELSE"; break;
+                case (int)BUTTON_ID.QUERY: cmd = "QUERY"; break;
+                case (int)BUTTON_ID.RESET: cmd = "RESET"; break;
+                case (int)BUTTON_ID.BRIGHT: cmd = "BRT"; break;
+                case (int)BUTTON_ID.DIM: cmd = "DIM"; break;
+                case (int)BUTTON_ID.RUN:
                     // Network resources are run by their ISY id, the address without its "NET".
                     if (isy.RESTActivateNetworkResource(this.address.Substring(3)) == "")
                         isy_logger.Error("Failed to run " + this.address + ".");
                     return;
-                case -11: cmd = "RUNIF"; break;
-                case -12: cmd = "DFON"; break;
-                case -13: cmd = "DFOF"; break;
+                case (int)BUTTON_ID.RUNIF: cmd = "RUNIF"; break;
+                case (int)BUTTON_ID.FAST_ON: cmd = "DFON"; break;
+                case (int)BUTTON_ID.FAST_OFF: cmd = "DFOF"; break;
                 default:
                     if (level < 0 || this.StatusOnly(cap)) break;
                     switch (this.category)

@@ -181,9 +181,9 @@ namespace ISYCommon
                     {
                         // For temperature, only the step codes send a command, with no argument;
                         // any other value sends nothing.
-                        if (value == -8)
+                        if (value == (int)BUTTON_ID.UP)
                             cmd = "BRT";
-                        else if (value == -9)
+                        else if (value == (int)BUTTON_ID.DOWN)
                             cmd = "DIM";
                         arg = "";
                     } 
@@ -194,9 +194,9 @@ namespace ISYCommon
                         // Stored half-degrees are halved by integer division before stepping, e.g.
                         // 145 gives 72, so up sends 73.
                         cur = this.t_data[THERMOSTAT_CAP.CoolSetpoint].AsInt / 2;
-                        if (value == -8)
+                        if (value == (int)BUTTON_ID.UP)
                             arg = (cur + 1).ToString();
-                        else if (value == -9)
+                        else if (value == (int)BUTTON_ID.DOWN)
                             arg = (cur - 1).ToString();
                         else
                             arg = value.ToString();
@@ -206,9 +206,9 @@ namespace ISYCommon
                     {
                         cmd = "CLISPH";
                         cur = this.t_data[THERMOSTAT_CAP.HeatSetpoint].AsInt / 2;
-                        if (value == -8)
+                        if (value == (int)BUTTON_ID.UP)
                             arg = (cur + 1).ToString();
-                        else if (value == -9)
+                        else if (value == (int)BUTTON_ID.DOWN)
                             arg = (cur - 1).ToString();
                         else
                             arg = value.ToString();
