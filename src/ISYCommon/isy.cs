@@ -342,8 +342,8 @@ namespace ISYCommon
                     // when no controller was found.
                     m_subscription.Start(this, m_ip_address);  // Starts the subscription thread that updates the device status variables.
 
-                    // These handlers are added to static events on every Start, and Stop never
-                    // removes them, so each restart adds another copy of each handler.
+                    // These handlers are added to static events on every Start; the subscription's
+                    // and the watchdog's Start clear those events first, so a restart leaves one copy.
                     isy_subscription.notice_subscribers += new NotificationEvent(m_queue.Add); // Subscribe the queue to subscription events.
                     isy_subscription.scene_subscribers += new StartSceneCheck(SceneInit); // Subscribe the scene init to scene events.
                     isy_subscription.comm_err_subscribers += new CommunicationError(FindISY); // Subscribe the communication handler to communication failures.
