@@ -187,8 +187,8 @@ namespace ISYCommon
 
             #region "NTP Triggers"
             /// <summary>
-            /// Clock-sync event carrying the controller's time. It raises an update trigger and an
-            /// ahead/behind trigger.
+            /// Clock-sync event carrying the controller's time. It raises an update trigger and, when
+            /// the clocks differ by more than 5 seconds, an ahead/behind trigger.
             /// </summary>
             public class TimeEvent : IisyEvents
             {
@@ -289,8 +289,8 @@ namespace ISYCommon
                 }
 
                 /// <summary>
-                /// tea and tea_d are only assigned in UpdateNode. Calling this earlier, or on an
-                /// invalid event, finds them null.
+                /// tea and tea_d are only assigned in UpdateNode, tea_d only when the clocks differ by
+                /// more than 5 seconds. Calling this earlier, or on an invalid event, finds them null.
                 /// </summary>
                 public string[] ToString
                 {
@@ -324,7 +324,7 @@ namespace ISYCommon
                         {
                             tea_d = new triggerEventArgs(ISY_TRIGGERS.ISY_NTP, "NTP", "ahead", "", new node());
                         }
-                        else
+                        else if (diff < -50000000)
                         {
                             tea_d = new triggerEventArgs(ISY_TRIGGERS.ISY_NTP, "NTP", "behind", "", new node());
                         }
@@ -339,14 +339,15 @@ namespace ISYCommon
                     // new trigger for ISY NTP time update
                     else if (i.trigger_subscribers != null)
                     {
-                        // The time trigger fires before the log line, and the ahead/behind trigger
-                        // after it. Both were built in UpdateNode, so that must run first.
+                        // The time trigger fires before the log line, and the ahead/behind trigger, if
+                        // any, after it. Both are built in UpdateNode, so that must run first.
                         i.trigger_subscribers.Invoke(this, tea);
                         if (!i.IsFiltered(type))
                         {
                             isy_logger.WriteEntry(isyEvent.NOTICE, "Time difference between ISY and computer is " + (diff / System.TimeSpan.TicksPerSecond).ToString() + " seconds.");
                         }
-                        i.trigger_subscribers.Invoke(this, tea_d);
+                        if (tea_d != null)
+                            i.trigger_subscribers.Invoke(this, tea_d);
                     }
                 }
 

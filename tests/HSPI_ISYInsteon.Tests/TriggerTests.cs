@@ -73,7 +73,7 @@ namespace HSPI_ISYInsteon.Tests
                 Assert.Contains("trigger 5: An ISY Device Event Happens", o.Since(mark));
                 Assert.Contains("trigger 14: An ISY Variable Event Happens", o.Since(mark));
 
-                int lamp, door, temp, prog, power, sky, x10, flex, meter;
+                int lamp, door, temp, prog, power, sky, x10, flex, meter, behind;
                 string id = Events.Add(house, "Lamp on", "T", 5, out lamp);
                 // The condition list only appears once a device is chosen: the field is posted empty.
                 Assert.Equal("False", Events.Post(house, lamp, id, "DevList@=14 A1 01 1&ConditionList@="));
@@ -93,6 +93,8 @@ namespace HSPI_ISYInsteon.Tests
                 Assert.Equal("True: Temperature is Greater Than 70", Events.Post(house, sky, id, "DevList@=0&ConditionList@=4&ValueItem@=70"));
                 id = Events.Add(house, "X10 A1", "T", 8, out x10);
                 Assert.Equal("True: The X10 address A1 Sends On", Events.Post(house, x10, id, "DevList@=A1&ConditionList@=0"));
+                id = Events.Add(house, "Clock behind", "T", 12, out behind);
+                Assert.Equal("True: The  is ISY Date/Time is behind computer's Date/Time", Events.Post(house, behind, id, "ConditionList@=2"));
                 id = Events.Add(house, "Flex", "T", 11, out flex);
                 Assert.Equal("True: Flex your Power is TRUE", Events.Post(house, flex, id, "ConditionList@=0"));
 
@@ -105,9 +107,12 @@ namespace HSPI_ISYInsteon.Tests
                 house.Isy.Ask("event _1 3 <![CDATA[[X10] B2/On (3)]]>", "^ok");
                 // A total power of 0 is not the current power, whatever the condition's index.
                 house.Isy.Ask("event TPW 0 14 A9 09 1", "^ok");
+                // Clocks that agree are neither ahead nor behind.
+                long now = (long)(DateTime.Now - new DateTime(1900, 1, 1)).TotalSeconds;
+                house.Isy.Ask("event _4 0 <ntp>" + now + "</ntp>", "^ok");
                 house.Isy.Ask("event _10 6 <text>TRUE</text>", "^ok");
                 o.Wait("^event " + flex + " fired", mark);
-                foreach (int ev in new[] { lamp, door, sky, x10, meter })
+                foreach (int ev in new[] { lamp, door, sky, x10, meter, behind })
                     Assert.Equal(0, Events.Fired(o, ev, mark));
 
                 mark = o.Mark;
@@ -128,6 +133,8 @@ namespace HSPI_ISYInsteon.Tests
                 o.Wait("^event " + x10 + " fired", mark);
                 house.Isy.Ask("event DON 255 14 A1 01 1", "^ok");
                 o.Wait("^event " + lamp + " fired", mark);
+                house.Isy.Ask("event _4 0 <ntp>" + (now - 60) + "</ntp>", "^ok");
+                o.Wait("^event " + behind + " fired", mark);
             }
         }
 
