@@ -1122,8 +1122,10 @@ namespace ISYCommon
                                 {
                                     case "1":	// Meter Base: Number of channels
                                         num_channels = info["numChannels"].InnerText;
+                                        ch_num = Int32.Parse(num_channels);
 
                                         message = theNode.FullName + " number of channels now at " + num_channels;
+                                        trigger = "channels";
 
                                         meter_type = 2;
                                         break;
@@ -1168,6 +1170,7 @@ namespace ISYCommon
                                 if (action != "1")
                                 {
                                     channel = info["channel"].InnerText;
+                                    ch_num = Int32.Parse(channel);
                                 }
                                 switch (action)
                                 {
@@ -1239,6 +1242,7 @@ namespace ISYCommon
                     theNode = n;
                     trigger = t;
                     status = s;
+                    num_channels = s;
                     ch_num = ch;
                 
                     meter_type = 2; // Number of channels message type;

@@ -52,6 +52,8 @@ namespace HSPI_ISYInsteon.Tests
 
                 Push(house, "event _13 2 <channel num=\"1\"><power unit=\"W\">100</power><total unit=\"kWh\">5</total><voltage unit=\"V\">120</voltage>"
                     + "<polarized unit=\"W\">100</polarized><current unit=\"A\">1</current></channel>", "^Device \\d+ Electricity Monitor string 5W$");
+                // The module's channel count is kept (the debug build prints each energy update).
+                Push(house, "event _13 1 <numChannels>7</numChannels>", "^EnergyEvent update for: 21011 \\[7\\] ");
                 Push(house, "event TPW 1500 14 A9 09 1", "^Device \\d+ House Meter - TPW string 0.42 kW-h$");
                 Push(house, "event _10 6 <status>1</status>", "^Device \\d+ FLEX Your Power value 1$");
                 Push(house, "event _1 6 <var type=\"1\" id=\"1\"><val>9</val><ts>20240101 10:00:00</ts></var>", "^Device \\d+ Door Count value 9$");
